@@ -1,0 +1,3 @@
+namespace FlashMe.User_Interface
+{
+} 

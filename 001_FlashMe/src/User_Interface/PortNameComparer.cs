@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace FlashMe.User_Interface
+{
+   public class PortNameComparer:IComparer<string>
+   {
+      private Int32 GetNumber(string value)
+      {
+         Int32 number=0;
+
+         for(Int32 index=0;index<value.Length;index++)
+            if(Char.IsDigit(value[index]))
+            {
+               number=Int32.Parse(value.Substring(index));
+               break;
+            }
+
+         return number;
+      }
+
+      /// <summary>
+      /// Compares the whole names ordinally and ignoring case, so "COM10" sorts before "COM2".
+      /// </summary>
+      public Int32 Compare(string x,string y)
+      {
+         return String.Compare(x, y, StringComparison.OrdinalIgnoreCase);
+      }
+   }
+}
