@@ -1,8 +1,8 @@
 namespace FlashMe.Flash_programming
 {
     /// <summary>
-    /// Both ISP line methods do nothing: writes are dropped and reads always return an empty
-    /// string.
+    /// Every ISP method does nothing: writes are dropped, line reads always return an empty
+    /// string and data reads give no bytes.
     /// </summary>
     public class ElsalixBootLoaderIspConnection : IIspConnection
     {
@@ -15,6 +15,16 @@ namespace FlashMe.Flash_programming
         public string ReadLine()
         {
             return "";
+        }
+
+        public void WriteData(byte[] buffer, int offset, int count, Packet.Directions rightDeviceIdx = Packet.Directions.Right)
+        {
+        }
+
+        public int ReadData(byte[] buffer, int offset, int count, int timeoutInMs,
+            Packet.Directions rightDeviceIdx = Packet.Directions.Right)
+        {
+            return 0;
         }
 
         public ElsalixBootLoaderIspConnection(ElsalixBootLoader mbl)

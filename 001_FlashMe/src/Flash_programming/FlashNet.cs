@@ -41,7 +41,7 @@ namespace FlashMe.Flash_programming
         public void Deliver(Packet packet)
         {
             byte direction;
-            if (packet.Direction == Packet.Directions.RAPS2Target)
+            if (packet.Direction == Packet.Directions.Right)
             {
                 direction = 0;
             }
@@ -96,15 +96,15 @@ namespace FlashMe.Flash_programming
 
 
             byte receivedDirection;
-            // A wire value of 0 maps to Target2RAPS and any other value to RAPS2Target, which is
+            // A wire value of 0 maps to Left and any other value to Right, which is
             // the opposite of what Deliver sends.
             if (direction == 0)
             {
-                receivedDirection = (int)Packet.Directions.Target2RAPS;
+                receivedDirection = (int)Packet.Directions.Left;
             }
             else
             {
-                receivedDirection = (int)Packet.Directions.RAPS2Target;
+                receivedDirection = (int)Packet.Directions.Right;
             }
 
             return new Packet(receivedSourceDistance, receivedDestinationDistance, (Packet.Directions)receivedDirection, buffer);
