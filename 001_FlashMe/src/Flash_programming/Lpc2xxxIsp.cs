@@ -277,10 +277,8 @@ namespace FlashMe.Flash_programming
 					}
 
 					lineCheckSum = 0;
-					// The increment at the loop's end plus the one on the next line bring this
-					// counter to 0 and 1. It therefore counts the lines of the new block, one
-					// short.
-					linesSinglePass = -1;
+					// The counter starts again at 0 for the lines of the new block.
+					linesSinglePass = 0;
 				}
 
 				lineStart++;

@@ -93,9 +93,8 @@ namespace FlashMe.Flash_programming
 
             foreach (uint address in memoryMap.Addresses)
             {
-                // The address indexes the buffer directly, so it is treated as an offset from
-                // zero, not from startAddress.
-                data[address] = memoryMap.Get(address);
+                // The buffer starts at startAddress.
+                data[address - startAddress] = memoryMap.Get(address);
             }
             SetPercentCompleted(25);
 

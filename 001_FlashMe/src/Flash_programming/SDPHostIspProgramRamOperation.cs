@@ -21,8 +21,8 @@ namespace FlashMe.Flash_programming
 
             SetPercentCompleted(0);
 
-            // The write result is ignored, so this step reports success even when sdphost fails.
-            isp.WriteFileToMemory(address, filename, SetPercentCompleted);
+            // A failed write returns false and leaves progress at the last reported percentage.
+            if (!isp.WriteFileToMemory(address, filename, SetPercentCompleted)) return false;
 
             SetPercentCompleted(100);
 

@@ -19,8 +19,8 @@ namespace FlashMe.Flash_programming
             
             SetPercentCompleted(0);
 
-            // The result is ignored, so this step always reports success.
-            isp.WriteFileToExternalFlash(filename, SetPercentCompleted);
+            // A failed run returns false and leaves progress at the last reported percentage.
+            if (!isp.WriteFileToExternalFlash(filename, SetPercentCompleted)) return false;
 
             SetPercentCompleted(100);
             return true;

@@ -496,7 +496,7 @@ namespace FlashMe.User_Interface
                 // True if the operation has been stopped
                 if (ShouldStop == true)
                 {
-                    invokeProjectFinish();
+                    invokeProjectCanceled();
                     return;
                 }
                 // if endCondition does not evaluate to true, stop

@@ -20,11 +20,12 @@ namespace FlashMe.User_Interface
       }
 
       /// <summary>
-      /// Compares the whole names ordinally and ignoring case, so "COM10" sorts before "COM2".
+      /// Compares the port numbers, then the whole names ignoring case, so "COM2" sorts before "COM10".
       /// </summary>
       public Int32 Compare(string x,string y)
       {
-         return String.Compare(x, y, StringComparison.OrdinalIgnoreCase);
+         Int32 result=GetNumber(x).CompareTo(GetNumber(y));
+         return result!=0?result:String.Compare(x, y, StringComparison.OrdinalIgnoreCase);
       }
    }
 }
