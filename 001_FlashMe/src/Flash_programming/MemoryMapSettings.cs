@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 
 using NLog;
+using FlashMe.File_parsers;
 
 namespace FlashMe.Flash_programming
 {
