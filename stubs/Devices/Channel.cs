@@ -57,12 +57,18 @@ namespace Devices
     public class SerialChannel : Channel
     {
         private readonly FileStream stream;
+        /// <summary>
+        /// Writes go through their own stream: Mono's FileStream shares one buffer between reads and
+        /// writes, so the reader thread could flush a pending write a second time.
+        /// </summary>
+        private readonly FileStream output;
         private readonly Pipe incoming = new Pipe();
         private readonly Thread reader;
 
-        private SerialChannel(FileStream stream)
+        private SerialChannel(FileStream stream, FileStream output)
         {
             this.stream = stream;
+            this.output = output;
             reader = new Thread(() =>
             {
                 var buffer = new byte[4096];
@@ -84,17 +90,22 @@ namespace Devices
         }
 
         public static SerialChannel Open(string path) =>
-            new SerialChannel(new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1));
+            new SerialChannel(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1),
+                new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1));
 
         public override int ReadByte(int timeoutMs = -1) => incoming.Take(timeoutMs);
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            stream.Write(buffer, offset, count);
-            stream.Flush();
+            output.Write(buffer, offset, count);
+            output.Flush();
         }
 
-        public override void Dispose() => stream.Dispose();
+        public override void Dispose()
+        {
+            stream.Dispose();
+            output.Dispose();
+        }
     }
 
     /// <summary>A one-way byte queue.</summary>

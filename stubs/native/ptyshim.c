@@ -30,3 +30,22 @@ int ioctl(int fd, unsigned long request, ...)
     }
     return result;
 }
+
+/* A pty keeps no parity bit: glibc reports EINVAL when the kernel drops PARENB (as on a reopened
+ * pty), so the settings are applied again without parity. */
+int tcsetattr(int fd, int optional_actions, const struct termios *termios_p)
+{
+    static int (*real_tcsetattr)(int, int, const struct termios *);
+    struct termios without_parity;
+    int result;
+
+    if (!real_tcsetattr)
+        real_tcsetattr = (int (*)(int, int, const struct termios *))dlsym(RTLD_NEXT, "tcsetattr");
+    result = real_tcsetattr(fd, optional_actions, termios_p);
+    if (result < 0 && errno == EINVAL && (termios_p->c_cflag & PARENB)) {
+        without_parity = *termios_p;
+        without_parity.c_cflag &= ~(PARENB | PARODD);
+        result = real_tcsetattr(fd, optional_actions, &without_parity);
+    }
+    return result;
+}

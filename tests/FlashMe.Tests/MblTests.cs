@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using FlashMe.Flash_programming;
+using FlashMe.Tests.Harness;
+using Xunit;
+
+namespace FlashMe.Tests
+{
+    /// <summary>
+    /// Relay-chain steps (MBL, and Lpc2xxx ISP, Stm32h7xx ISP and XCP through one relay) run through
+    /// StepOperation.Execute against the stand-in relay (Devices.exe Mbl) and the device behind it.
+    /// </summary>
+    public class MblTests : IDisposable
+    {
+        private readonly ProjectFiles files = new ProjectFiles();
+
+        public void Dispose()
+        {
+            files.Dispose();
+        }
+
+        private static string Step(string protocol, int distance, string target, string operations)
+        {
+            return $"<Step><Operation><ProtocolSettings><ProtocolType>{protocol}</ProtocolType><BaudRate>115200</BaudRate>"
+                + $"<DestinationDistance>{distance}</DestinationDistance></ProtocolSettings>"
+                + target + "<OperationsSettings>" + operations + "</OperationsSettings></Operation></Step>";
+        }
+
+        private static string Op(string settings, string elements = "") =>
+            $"<{settings}><ShouldExecute>true</ShouldExecute>{elements}</{settings}>";
+
+        private static byte[] Bytes(System.Collections.Generic.Dictionary<uint, byte> memory, uint address, int count) =>
+            Enumerable.Range(0, count).Select(i => memory[address + (uint)i]).ToArray();
+
+        [Fact]
+        public void MblStepErasesProgramsEveryMemoryAndEsp32ChecksThenGoesAndResets()
+        {
+            string device = files.FlashDevice("lpc43xx.xml", 0x1A000000, 0x1000, 4);
+            byte[] image = ProjectFiles.Pattern(0x1800);
+            byte[] esp32 = ProjectFiles.Pattern(3000, 5);
+            string esp32File = Path.Combine(files.Folder, "esp32.bin");
+            File.WriteAllBytes(esp32File, esp32);
+            // Protocol version 1 is the one that runs the ESP32 operations.
+            using (var standIn = new StandIn("Mbl", "protocol=1", "sectors=" + device))
+            {
+                Project project = files.Load(standIn.HostPort, Step("MBL", 1, ProjectFiles.Target(files.Hex("image.hex", 0x1A000000, image), device),
+                    Op("EraseFlashOperationSettings", "<EraseTypes>EraseSectors</EraseTypes>") + Op("ProgramFlashOperationSettings")
+                    + Op("ProgramExternalFlashOperationSettings") + Op("ProgramSpifiFlashOperationSettings")
+                    + Op("ProgramEsp32FlashOperationSettings", $"<Address>65536</Address><ImageFilename>{esp32File}</ImageFilename>")
+                    + Op("VerifyEsp32FlashOperationSettings") + Op("ResetEsp32OperationSettings") + Op("ProgramRamOperationSettings")
+                    + Op("CheckSumOperationSettings", "<StartAddress>436207616</StartAddress><EndAddress>436223999</EndAddress><Mode>Whole</Mode>")
+                    + Op("ExecuteOperationSettings", "<Address>436207616</Address><ExecutionMode>Thumb</ExecutionMode><WillReturn>true</WillReturn>")
+                    + Op("ResetOperationSettings")));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+
+                // RESET gets no reply, so the step may end before the relay has taken it.
+                Assert.True(SpinWait.SpinUntil(() => standIn.Lines.Contains("NOTE RESET"), 5000));
+                string[] lines = standIn.Lines;
+                Assert.Equal(new[] { "1A000000-1A000FFF", "1A001000-1A001FFF" }, standIn.Erased);
+                foreach (string command in new[] { "WF", "WEF", "WSF", "WR" })
+                    Assert.Equal(image, Bytes(Records.WrittenAfter(lines, "CMD @1 " + command + " "), 0x1A000000, image.Length));
+                Assert.Equal(esp32, Bytes(Records.WrittenAfter(lines, "CMD @1 ESP32WF "), 0x10000, esp32.Length));
+                // The whole-flash checksum passed against the relay's own calculation.
+                Assert.Contains("CMD @1 CS 436207616 436223999", lines);
+                Assert.Equal(new[] { "NOTE ESP32 reset", "NOTE GO 1A000001 T", "NOTE RESET" }, lines.Where(l => l.StartsWith("NOTE ")));
+            }
+        }
+
+        [Fact]
+        public void VersionReplyOutsideOneToFourStopsTheStepWithItsMessage()
+        {
+            string device = files.FlashDevice("lpc43xx.xml", 0x1A000000, 0x1000, 4);
+            using (var standIn = new StandIn("Mbl", "protocol=5", "sectors=" + device))
+            {
+                Project project = files.Load(standIn.HostPort, Step("MBL", 1,
+                    ProjectFiles.Target(files.Hex("image.hex", 0x1A000000, ProjectFiles.Pattern(256)), device),
+                    Op("EraseFlashOperationSettings", "<EraseTypes>EraseAll</EraseTypes>") + Op("ProgramFlashOperationSettings")));
+
+                Exception e = Assert.Throws<Exception>(() => project.Steps[0].Operation.Execute());
+
+                Assert.Equal("MBL operation failed. Reason: FlashMe bootloader and software version mismatch.", e.Message);
+                Assert.DoesNotContain(standIn.Lines, l => l.StartsWith("CMD @1 SETIAPCLOCK") || l.StartsWith("ERASE") || l.StartsWith("WRITE"));
+            }
+        }
+
+        [Fact]
+        public void Lpc2xxxIspThroughOneRelayErasesProgramsFlashAndGoes()
+        {
+            string device = files.FlashDevice("lpc2xxx.xml", 0, 0x400, 4);
+            byte[] image = ProjectFiles.Pattern(0x600);
+            // Word 5 already makes the eight vector words add up to 0, so the patch keeps the image.
+            uint sum = (uint)Enumerable.Range(0, 8).Where(w => w != 5).Sum(w => (long)BitConverter.ToUInt32(image, 4 * w));
+            BitConverter.GetBytes(0u - sum).CopyTo(image, 20);
+            using (var standIn = new StandIn("Mbl", "next=Lpc2xxxIsp", "--", "sectors=" + device))
+            {
+                Project project = files.Load(standIn.HostPort, Step("Lpc2xxxIsp", 2, ProjectFiles.Target(files.Hex("image.hex", 0, image), device),
+                    Op("EraseFlashOperationSettings", "<EraseTypes>EraseSectors</EraseTypes>")
+                    + Op("ProgramFlashOperationSettings", "<BufferAddress>1073742336</BufferAddress><MaxBufferLength>1024</MaxBufferLength>")
+                    + Op("ExecuteOperationSettings", "<Address>0</Address><ExecutionMode>Arm</ExecutionMode>")));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+
+                Assert.Equal(new[] { "00000000-000003FF", "00000400-000007FF" }, standIn.Erased);
+                Assert.Equal(image, Bytes(standIn.Memory, 0, image.Length));
+                Assert.Contains("NOTE GO 00000000 A", standIn.Lines);
+            }
+        }
+
+        [Fact]
+        public void Stm32h7xxIspThroughOneRelayErasesProgramsFlashAndGoes()
+        {
+            string device = files.FlashDevice("stm32h7.xml", 0x08000000, 0x20000, 2);
+            byte[] image = ProjectFiles.Pattern(600);
+            using (var standIn = new StandIn("Mbl", "next=Stm32Isp", "--", "sectors=" + device))
+            {
+                Project project = files.Load(standIn.HostPort, Step("Stm32h7xxIsp", 2, ProjectFiles.Target(files.Hex("image.hex", 0x08000000, image), device),
+                    Op("EraseFlashOperationSettings", "<EraseTypes>EraseSectors</EraseTypes>")
+                    + Op("ProgramFlashOperationSettings", "<MaxBufferLength>256</MaxBufferLength>")
+                    + Op("ExecuteOperationSettings", "<Address>134217728</Address>")));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+
+                Assert.Equal(new[] { "08000000-0801FFFF" }, standIn.Erased);
+                Assert.Equal(image.Concat(Enumerable.Repeat((byte)0xFF, 768 - 600)), Bytes(standIn.Memory, 0x08000000, 768));
+                Assert.Contains("NOTE GO 08000000", standIn.Lines);
+            }
+        }
+
+        [Fact]
+        public void XcpThroughOneRelayProgramsTheImageWithBootCommander()
+        {
+            HostToolsPath.Ensure();
+            string device = files.FlashDevice("flash.xml", 0x08000000, 0x20000, 2);
+            byte[] image = ProjectFiles.Pattern(300);
+            using (var standIn = new StandIn("Mbl", "next=Xcp"))
+            {
+                Project project = files.Load(standIn.HostPort, Step("XCPIsp", 2, ProjectFiles.Target(files.Hex("image.hex", 0x08004000, image), device),
+                    Op("ProgramFlashOperationSettings")));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+
+                Assert.Equal(new[] { "08004000-0800412B" }, standIn.Erased);
+                Assert.Equal(image, Bytes(standIn.Memory, 0x08004000, image.Length));
+            }
+        }
+    }
+}
