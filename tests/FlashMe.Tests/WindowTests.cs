@@ -42,8 +42,8 @@ namespace FlashMe.Tests
         public void Launcher_OpensEachModeWithItsProjectAndPort()
         {
             using (var files = new ProjectFiles())
-            using (var port2 = new ListedPort(9102, "/dev/null"))
-            using (var port10 = new ListedPort(91010, "/dev/null"))
+            using (var port2 = new ListedPort(2, "/dev/null"))
+            using (var port10 = new ListedPort(10, "/dev/null"))
             {
                 string project = ExampleProject(files);
                 foreach (string mode in new[] { "Normal", "Expert" })
@@ -56,7 +56,7 @@ namespace FlashMe.Tests
                         Assert.Empty(window.Messages);
                         if (mode == "Expert")
                         {
-                            // Sorted by port number: ...9102 before ...91010.
+                            // Sorted by port number: ...2 before ...10.
                             var ports = window.Read("comPortComboBox", (ComboBox c) => c.Items.Cast<string>().ToList());
                             Assert.True(ports.IndexOf(port2.Name) < ports.IndexOf(port10.Name));
                         }
@@ -69,7 +69,7 @@ namespace FlashMe.Tests
         {
             using (var files = new ProjectFiles())
             using (var device = new StandIn("Lpc2xxxIsp", "sectors=" + files.FlashDevice("flash.xml", 0, 4096, 4)))
-            using (var port = new ListedPort(9103, device.HostPort))
+            using (var port = new ListedPort(3, device.HostPort))
             {
                 string project = Project(files,
                     Step(files, "<IsEnabled>false</IsEnabled><Label>A</Label>",
@@ -94,7 +94,7 @@ namespace FlashMe.Tests
         public void NormalMode_CancelEndsTheRunAsCanceled()
         {
             using (var files = new ProjectFiles())
-            using (var port = new ListedPort(9104, "/dev/null"))
+            using (var port = new ListedPort(4, "/dev/null"))
             using (var window = new Window("-project=" + Project(files, Step(files, "<ShouldAutoContinue>false</ShouldAutoContinue>", "", "None")), "-port=" + port.Name))
             {
                 // Cancel while the step waits for Continue.
@@ -143,7 +143,7 @@ namespace FlashMe.Tests
         {
             using (var files = new ProjectFiles())
             using (var device = new StandIn("Lpc2xxxIsp", "sectors=" + Path.Combine(Example, "LPC2468.xml")))
-            using (var port = new ListedPort(9105, device.HostPort))
+            using (var port = new ListedPort(5, device.HostPort))
             using (var window = new Window("-mode=Expert", "-project=" + ExampleProject(files), "-port=" + port.Name, "-autostart", "-autoclose"))
             {
                 Assert.True(window.Closed(60000));

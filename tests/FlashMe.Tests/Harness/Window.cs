@@ -92,14 +92,17 @@ namespace FlashMe.Tests.Harness
         }
     }
 
-    /// <summary>A name Mono lists as a serial port, /dev/ttyUSB&lt;number&gt;, linked to a port; Dispose removes it.</summary>
+    /// <summary>
+    /// A name Mono lists as a serial port, /dev/ttyUSB&lt;process id&gt;&lt;number&gt; (unique to this test
+    /// run), linked to a port; Dispose removes it.
+    /// </summary>
     public sealed class ListedPort : IDisposable
     {
         public string Name { get; }
 
         public ListedPort(int number, string target)
         {
-            Name = "/dev/ttyUSB" + number;
+            Name = "/dev/ttyUSB" + Process.GetCurrentProcess().Id + number;
             Process.Start(new ProcessStartInfo("ln", $"-sfn \"{target}\" {Name}") { UseShellExecute = false }).WaitForExit();
             if (!File.Exists(Name))
                 throw new IOException("could not link " + Name + " (writing /dev needs root)");
