@@ -11,6 +11,7 @@ namespace FlashMe.Tests
     /// Host tool steps (SDPHostIsp, BlHostIsp) run through StepOperation.Execute; FlashMe starts the
     /// tool stand-ins (stubs/HostTools/path) by name and they record what they did (HOSTTOOL_RECORD).
     /// </summary>
+    [Collection("Host tool environment")]
     public class HostToolTests : IDisposable
     {
         private const string Port = "/dev/ttyACM7";
@@ -59,6 +60,26 @@ namespace FlashMe.Tests
                 $"CMD sdphost -p {Port} -- jump-address 536875008",
                 "NOTE jump-address 20001000"
             }, File.ReadAllLines(record));
+        }
+
+        [Fact]
+        public void FailingSdpHostWriteFailsTheStep()
+        {
+            string device = files.FlashDevice("ram.xml", 0x20000000, 0x10000, 1);
+            string hex = files.Hex("image.hex", 0x20000000, ProjectFiles.Pattern(10));
+            Project project = Load("SDPHostIsp", $"<TargetsSettings><TargetSettings><MemoryMapSettings><HexFileName>{hex}</HexFileName>"
+                + $"</MemoryMapSettings><FlashDeviceFileName>{device}</FlashDeviceFileName></TargetSettings></TargetsSettings>",
+                Op("ProgramRamOperationSettings") + Op("ExecuteOperationSettings"));
+            Environment.SetEnvironmentVariable("HOSTTOOL_FAIL", "sdphost:write-file");
+            try
+            {
+                Assert.False(project.Steps[0].Operation.Execute());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("HOSTTOOL_FAIL", null);
+            }
+            Assert.DoesNotContain(File.ReadAllLines(record), l => l.Contains("jump-address"));
         }
 
         [Fact]

@@ -12,6 +12,7 @@ namespace FlashMe.Tests
     /// Relay-chain steps (MBL, and Lpc2xxx ISP, Stm32h7xx ISP and XCP through one relay) run through
     /// StepOperation.Execute against the stand-in relay (Devices.exe Mbl) and the device behind it.
     /// </summary>
+    [Collection("Host tool environment")]
     public class MblTests : IDisposable
     {
         private readonly ProjectFiles files = new ProjectFiles();
@@ -144,6 +145,27 @@ namespace FlashMe.Tests
 
                 Assert.Equal(new[] { "08004000-0800412B" }, standIn.Erased);
                 Assert.Equal(image, Bytes(standIn.Memory, 0x08004000, image.Length));
+            }
+        }
+
+        [Fact]
+        public void FailingBootCommanderFailsTheXcpStep()
+        {
+            HostToolsPath.Ensure();
+            string device = files.FlashDevice("flash.xml", 0x08000000, 0x20000, 2);
+            using (var standIn = new StandIn("Mbl", "next=Xcp"))
+            {
+                Project project = files.Load(standIn.HostPort, Step("XCPIsp", 2, ProjectFiles.Target(files.Hex("image.hex", 0x08004000, ProjectFiles.Pattern(30)), device),
+                    Op("ProgramFlashOperationSettings")));
+                Environment.SetEnvironmentVariable("HOSTTOOL_FAIL", "BootCommander");
+                try
+                {
+                    Assert.False(project.Steps[0].Operation.Execute());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("HOSTTOOL_FAIL", null);
+                }
             }
         }
     }
