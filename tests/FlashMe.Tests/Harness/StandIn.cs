@@ -68,7 +68,6 @@ namespace FlashMe.Tests.Harness
         public void Dispose()
         {
             try { if (!device.HasExited) device.Kill(); device.WaitForExit(2000); } catch (InvalidOperationException) { }
-            System.IO.Directory.CreateDirectory("/tmp/records"); try { File.Copy(RecordFile, "/tmp/records/" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".txt"); } catch (IOException) { }
             pty.Dispose();
         }
     }
