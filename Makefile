@@ -18,4 +18,4 @@ build: native
 	cp $(NATIVE)/libuser32stub.so 001_FlashMe/bin/Debug/
 
 test: build
-	LD_PRELOAD=$(NATIVE)/libptyshim.so xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/FlashMe.Tests/FlashMe.Tests.csproj --no-build -c Debug --logger "console;verbosity=normal"
+	LD_LIBRARY_PATH=$(NATIVE) LD_PRELOAD=$(NATIVE)/libptyshim.so xvfb-run -a -s "-screen 0 1280x1024x24" dotnet test tests/FlashMe.Tests/FlashMe.Tests.csproj --no-build -c Debug --logger "console;verbosity=normal"

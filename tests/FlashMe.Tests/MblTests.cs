@@ -88,6 +88,23 @@ namespace FlashMe.Tests
         }
 
         [Fact]
+        public void TheTargetIsSelectedByTheCpuIdAndHardwareVersionInTheVersionReply()
+        {
+            string device = files.FlashDevice("lpc43xx.xml", 0x1A000000, 0x1000, 4);
+            byte[] second = ProjectFiles.Pattern(256, 9);
+            using (var standIn = new StandIn("Mbl", "cpuid=LPC4088", "hw=3", "sectors=" + device))
+            {
+                string targets = ProjectFiles.Target(files.Hex("first.hex", 0x1A000000, ProjectFiles.Pattern(256)), device, "(= (GET_CPU_ID) \"LPC43xx\")").Replace("</TargetsSettings>", "")
+                    + ProjectFiles.Target(files.Hex("second.hex", 0x1A000000, second), device, "(and (= (GET_CPU_ID) \"LPC4088\") (= (GET_HW_VERSION) 3))").Replace("<TargetsSettings>", "");
+                Project project = files.Load(standIn.HostPort, Step("MBL", 1, targets, Op("ProgramFlashOperationSettings")));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+
+                Assert.Equal(second, Bytes(standIn.Memory, 0x1A000000, second.Length));
+            }
+        }
+
+        [Fact]
         public void Lpc2xxxIspThroughOneRelayErasesProgramsFlashAndGoes()
         {
             string device = files.FlashDevice("lpc2xxx.xml", 0, 0x400, 4);

@@ -91,6 +91,29 @@ namespace FlashMe.Tests
         }
 
         [Fact]
+        public void NormalMode_FailedOptionalStepGoesOnAsNok_FalseEndConditionStopsWithItsText()
+        {
+            using (var files = new ProjectFiles())
+            using (var device = new StandIn("Lpc2xxxIsp", "sectors=" + files.FlashDevice("flash.xml", 0, 4096, 4), "fail=C:10"))
+            using (var port = new ListedPort(6, device.HostPort))
+            {
+                // Step 2 runs only if A is NOK; its end condition then fails.
+                string project = Project(files,
+                    Step(files, "<IsOptional>true</IsOptional><Label>A</Label>",
+                        "<ProgramFlashOperationSettings><ShouldExecute>true</ShouldExecute></ProgramFlashOperationSettings>"),
+                    Step(files, "<Condition>(= A NOK)</Condition><EndCondition>(= A OK)</EndCondition><EndConditionFailText>X</EndConditionFailText>", "", "None"));
+                using (var window = new Window("-project=" + project, "-port=" + port.Name))
+                {
+                    window.Click("runButton");
+                    Assert.True(Window.Until(() => window.Messages.Length > 0, 60000));
+                    Thread.Sleep(300);
+                    Assert.Equal(new[] { "X" }, window.Messages);
+                    Assert.False(device.Memory.ContainsKey(0));
+                }
+            }
+        }
+
+        [Fact]
         public void NormalMode_CancelEndsTheRunAsCanceled()
         {
             using (var files = new ProjectFiles())
