@@ -7,7 +7,7 @@ namespace FlashMe.Flash_programming
     /// </summary>
     public class Lpc2xxxMblProgramFlashOperation : Operation
     {
-        private MBL mbl;
+        protected MBL mbl;
         private MemoryMap memoryMap;
         FlashDevice flashDevice;
         int maxBufferLength;
@@ -69,7 +69,7 @@ namespace FlashMe.Flash_programming
                             }
                         }
 
-                        if (!mbl.WriteToFlash(bufferFirstAddress, lastSectorNumber, bufferAccumulator.ToArray()))
+                        if (!Write(bufferFirstAddress, lastSectorNumber, bufferAccumulator.ToArray()))
                         {
                             return false;
                         }
@@ -95,7 +95,7 @@ namespace FlashMe.Flash_programming
                                 }
                             }
 
-                            bool bSucceded = mbl.WriteToFlash(bufferFirstAddress, lastSectorNumber, bufferAccumulator.ToArray());
+                            bool bSucceded = Write(bufferFirstAddress, lastSectorNumber, bufferAccumulator.ToArray());
 
                             SetPercentCompleted((int)((100 * i) / (addresses.Length - 1)));
 
@@ -109,6 +109,14 @@ namespace FlashMe.Flash_programming
             }
             SetPercentCompleted(100);
             return true;
+        }
+
+        /// <summary>
+        /// Writes one block; the external and SPIFI flash operations write theirs elsewhere.
+        /// </summary>
+        protected virtual bool Write(uint address, uint sectorNumber, byte[] data)
+        {
+            return mbl.WriteToFlash(address, sectorNumber, data);
         }
 
         public Lpc2xxxMblProgramFlashOperation(MBL mbl, MemoryMap memoryMap, FlashDevice flashDevice, int maxBufferLength)

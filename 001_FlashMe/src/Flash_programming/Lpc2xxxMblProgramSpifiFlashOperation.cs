@@ -1,18 +1,11 @@
-using System.Collections.Generic;
-
 namespace FlashMe.Flash_programming
 {
     /// <summary>
     /// Writes mapped bytes to SPIFI flash in fixed-size blocks, padding each block with the erased
-    /// value.
+    /// value, as Lpc2xxxMblProgramFlashOperation does for flash.
     /// </summary>
-    public class Lpc2xxxMblProgramSpifiFlashOperation : Operation
+    public class Lpc2xxxMblProgramSpifiFlashOperation : Lpc2xxxMblProgramFlashOperation
     {
-        private MBL mbl;
-        private MemoryMap memoryMap;
-        FlashDevice flashDevice;
-        int maxBufferLength;
-
         public override string Name
         {
             get
@@ -21,103 +14,14 @@ namespace FlashMe.Flash_programming
             }
         }
 
-        public override bool Execute()
+        protected override bool Write(uint address, uint sectorNumber, byte[] data)
         {
-            base.Execute();
-
-            uint sectorNumber = 0;
-            uint lastSectorNumber = 0;
-
-            uint[] addresses = memoryMap.Addresses;
-            SetPercentCompleted(0);
-
-            List<byte> bufferAccumulator = new List<byte>(maxBufferLength);
-
-            // Fails with an empty map, since addresses[0] is read before the loop.
-            sectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(addresses[0]);
-            lastSectorNumber = sectorNumber;
-
-            uint bufferFirstAddress = addresses[0];
-
-            for (uint i = 0; i < addresses.Length; i++)
-            {
-                if (CheckForStop())
-                {
-                    return false;
-                }
-
-                Sector sectorOne = flashDevice.FlashSectorMap.GetSector(0);
-                Sector sectorTwo = flashDevice.FlashSectorMap.GetSector(flashDevice.FlashSectorMap.NumberOfSectors - 1);
-
-                if (addresses[i] >= sectorOne.StartAddress && addresses[i] <= sectorTwo.EndAddress)
-                {
-                    sectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(addresses[i]);
-
-                    if (bufferAccumulator.Count == 0)
-                    {
-                        bufferFirstAddress = addresses[i];
-                        lastSectorNumber = sectorNumber;
-                    }
-                    else if ((addresses[i] - addresses[i - 1] != 1) || (bufferAccumulator.Count >= maxBufferLength) || (sectorNumber != lastSectorNumber))
-                    {
-                        if (bufferAccumulator.Count < maxBufferLength)
-                        {
-                            // Short blocks are padded to maxBufferLength so every write is the
-                            // same size; padding uses the value of erased flash.
-                            for (int j = bufferAccumulator.Count; j < maxBufferLength; j++)
-                            {
-                                bufferAccumulator.Add(flashDevice.InitialErasedContent);
-                            }
-                        }
-
-                        if (!mbl.WriteToSpifiFlash(bufferFirstAddress, bufferAccumulator.ToArray()))
-                        {
-                            return false;
-                        }
-
-                        SetPercentCompleted((int)((100 * i)/(addresses.Length - 1)));
-
-                        bufferFirstAddress = addresses[i];
-                        lastSectorNumber = sectorNumber;
-                        bufferAccumulator.Clear();
-                    }
-                    bufferAccumulator.Add(memoryMap.Get(addresses[i]));
-                    // The last block is flushed at the end of the map or when the next address
-                    // lies beyond the device.
-                    if ((i + 1 == addresses.Length) || (addresses[i + 1] > sectorTwo.EndAddress))
-                    {
-                        if (bufferAccumulator.Count > 0)
-                        {
-                            if (bufferAccumulator.Count < maxBufferLength)
-                            {
-                                for (int j = bufferAccumulator.Count; j < maxBufferLength; j++)
-                                {
-                                    bufferAccumulator.Add(flashDevice.InitialErasedContent);
-                                }
-                            }
-
-                            bool bSucceded = mbl.WriteToSpifiFlash(bufferFirstAddress, bufferAccumulator.ToArray());
-
-                            SetPercentCompleted((int)((100 * i) / (addresses.Length - 1)));
-
-                            if (!bSucceded)
-                            {
-                                return false;
-                            }
-                        }
-                    }
-                }
-            }
-            SetPercentCompleted(100);
-            return true;
+            return mbl.WriteToSpifiFlash(address, data);
         }
 
         public Lpc2xxxMblProgramSpifiFlashOperation(MBL mbl, MemoryMap memoryMap, FlashDevice flashDevice, int maxBufferLength)
+            : base(mbl, memoryMap, flashDevice, maxBufferLength)
         {
-            this.mbl = mbl;
-            this.memoryMap = memoryMap;
-            this.flashDevice = flashDevice;
-            this.maxBufferLength = maxBufferLength;
         }
     }
 }
