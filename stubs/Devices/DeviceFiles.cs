@@ -38,26 +38,43 @@ namespace Devices
                 .ToList();
         }
 
-        /// <summary>The bytes of an Intel HEX file by address (data, extended segment and extended linear address records).</summary>
+        /// <summary>
+        /// The bytes of an Intel HEX file by address (data, end, extended segment and extended linear
+        /// address records); throws on a malformed line or a bad record checksum.
+        /// </summary>
         public static SortedDictionary<uint, byte> ReadHex(string fileName)
         {
             var memory = new SortedDictionary<uint, byte>();
             uint upper = 0;
-            foreach (string line in File.ReadAllLines(fileName).Where(l => l.StartsWith(":")))
+            foreach (string raw in File.ReadAllLines(fileName))
             {
+                string line = raw.Trim();
+                if (line.Length == 0)
+                {
+                    continue;
+                }
+                if (line[0] != ':' || line.Length < 11 || line.Length % 2 == 0)
+                {
+                    throw new FormatException("not an Intel HEX line: " + line);
+                }
                 byte[] record = Enumerable.Range(0, (line.Length - 1) / 2)
                     .Select(i => byte.Parse(line.Substring(1 + 2 * i, 2), NumberStyles.HexNumber)).ToArray();
-                int count = record[0];
+                if (record.Length != record[0] + 5 || record.Aggregate(0, (sum, b) => sum + b) % 256 != 0)
+                {
+                    throw new FormatException("bad Intel HEX record: " + line);
+                }
                 uint offset = (uint)(record[1] << 8 | record[2]);
                 switch (record[3])
                 {
-                    case 0:
-                        for (int i = 0; i < count; i++) memory[upper + offset + (uint)i] = record[4 + i];
+                    case 0x00:
+                        for (int i = 0; i < record[0]; i++) memory[upper + offset + (uint)i] = record[4 + i];
                         break;
-                    case 2:
+                    case 0x01:
+                        return memory;
+                    case 0x02:
                         upper = (uint)(record[4] << 8 | record[5]) << 4;
                         break;
-                    case 4:
+                    case 0x04:
                         upper = (uint)(record[4] << 8 | record[5]) << 16;
                         break;
                 }

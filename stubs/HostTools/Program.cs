@@ -73,45 +73,7 @@ namespace HostTools
         /// </summary>
         public static List<KeyValuePair<uint, byte[]>> ReadIntelHex(string fileName)
         {
-            var bytes = new SortedDictionary<uint, byte>();
-            uint upper = 0;
-            foreach (string raw in File.ReadAllLines(fileName))
-            {
-                string line = raw.Trim();
-                if (line.Length == 0)
-                {
-                    continue;
-                }
-                if (line[0] != ':' || line.Length < 11 || line.Length % 2 == 0)
-                {
-                    throw new FormatException("not an Intel HEX line: " + line);
-                }
-                byte[] record = Enumerable.Range(0, (line.Length - 1) / 2)
-                    .Select(i => byte.Parse(line.Substring(1 + 2 * i, 2), NumberStyles.HexNumber)).ToArray();
-                if (record.Length != record[0] + 5 || record.Aggregate(0, (s, b) => s + b) % 256 != 0)
-                {
-                    throw new FormatException("bad Intel HEX record: " + line);
-                }
-                uint offset = (uint)(record[1] << 8 | record[2]);
-                switch (record[3])
-                {
-                    case 0x00:
-                        for (int i = 0; i < record[0]; i++)
-                        {
-                            bytes[upper + offset + (uint)i] = record[4 + i];
-                        }
-                        break;
-                    case 0x01:
-                        return Runs(bytes);
-                    case 0x02:
-                        upper = (uint)(record[4] << 8 | record[5]) << 4;
-                        break;
-                    case 0x04:
-                        upper = (uint)(record[4] << 8 | record[5]) << 16;
-                        break;
-                }
-            }
-            return Runs(bytes);
+            return Runs(Devices.DeviceFiles.ReadHex(fileName));
         }
 
         private static List<KeyValuePair<uint, byte[]>> Runs(SortedDictionary<uint, byte> bytes)
