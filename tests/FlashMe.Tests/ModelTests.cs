@@ -78,5 +78,15 @@ namespace FlashMe.Tests
         {
             Assert.Throws<FileNotFoundException>(() => Load("<Step><Operation>" + Target("missing.xml") + "</Operation></Step>"));
         }
+
+        [Fact]
+        public void ProgressHandlerThatWaitsForStopOnAnotherThreadDoesNotHang()
+        {
+            // What a window's Invoke does while its Cancel button calls Stop on the UI thread.
+            EmptyOperation operation = new EmptyOperation("Empty");
+            operation.PercentCompletedChange += (sender, e) => System.Threading.Tasks.Task.Run(() => operation.Stop()).Wait();
+
+            Assert.True(System.Threading.Tasks.Task.Run(() => operation.Execute()).Wait(5000));
+        }
     }
 }

@@ -187,7 +187,7 @@ namespace FlashMe.Flash_programming
 		/// </summary>
 		protected virtual void OnOperationBeginning(OperationBeginningEventArgs e)
 		{
-			// The event is fired while synchronised on syncLocker.
+			// The handler is read under syncLocker and raised after the lock is left.
 			EventMethods.FireEventSyncronized(this, operationBeginning, e, syncLocker);
 		}
 
