@@ -8,6 +8,8 @@
 # started is stopped when the program ends.
 #
 # Usage: stubs/start.sh <Protocol> <recordFile> [device options...] -- <program command...>
+# The last "--" ends the device options, so they may hold a "--" of their own; the program command
+# has none.
 # Example (from 001_FlashMe):
 #   ../stubs/start.sh Lpc2xxxIsp /tmp/lpc.rec sectors=example/LPC2468.xml -- \
 #       mono bin/Debug/FlashMe.exe -project=example/Example.FMP -port=/dev/ttyUSB0
@@ -21,10 +23,12 @@ fi
 PROTOCOL=$1
 RECORD=$2
 shift 2
+LAST=0; i=0
+for a in "$@"; do i=$((i + 1)); [ "$a" = "--" ] && LAST=$i; done
 DEVICE_OPTIONS=""
-while [ $# -gt 0 ] && [ "$1" != "--" ]; do
+while [ $LAST -gt 1 ]; do
     DEVICE_OPTIONS="$DEVICE_OPTIONS $1"
-    shift
+    shift; LAST=$((LAST - 1))
 done
 [ "$1" = "--" ] && shift
 
