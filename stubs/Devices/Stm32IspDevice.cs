@@ -10,10 +10,26 @@ namespace Devices
 {
     /// <summary>
     /// Options: sectors=&lt;flash device XML&gt; (required: the sector numbers of the erase command);
-    /// nack=&lt;hex opcode&gt; (that command is answered NACK).
+    /// nack=&lt;hex opcode&gt; (that command is answered NACK); echo (the line sends every byte the
+    /// host writes back to it, as a shared TX/RX wire does).
     /// </summary>
     public static class Stm32IspDevice
     {
+        private class EchoChannel : Channel
+        {
+            private readonly Channel line;
+
+            public EchoChannel(Channel line) => this.line = line;
+
+            public override int ReadByte(int timeoutMs = -1)
+            {
+                int b = line.ReadByte(timeoutMs);
+                if (b >= 0) line.Write(new[] { (byte)b });
+                return b;
+            }
+
+            public override void Write(byte[] buffer, int offset, int count) => line.Write(buffer, offset, count);
+        }
         private const byte ACK = 0x79;
         private const byte NACK = 0x1F;
         private const uint BANK_1_ADDRESS = 0x08000000;
@@ -24,6 +40,7 @@ namespace Devices
             List<Tuple<uint, uint>> sectors = DeviceFiles.ReadSectors(DeviceOptions.Get(options, "sectors"));
             string nack = DeviceOptions.Get(options, "nack");
             int refused = nack == null ? -1 : Convert.ToInt32(nack, 16);
+            if (DeviceOptions.Has(options, "echo")) channel = new EchoChannel(channel);
 
             while (channel.ReadByte() != 0x7F)
             {

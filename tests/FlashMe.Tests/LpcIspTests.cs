@@ -89,6 +89,49 @@ namespace FlashMe.Tests
         }
 
         [Fact]
+        public void Lpc2xxxImageWithGapsIsCopiedInWholeBlocksOnBlockBoundaries()
+        {
+            string device = files.FlashDevice("lpc2xxx.xml", 0, 0x400, 4);
+            byte[] second = ProjectFiles.Pattern(0x40, 1), third = ProjectFiles.Pattern(0x10, 2);
+            // A gap inside the second block, one into the third, and data past the device at the end.
+            string image = files.Hex("gaps.hex", (0u, ProjectFiles.Pattern(0x120)), (0x150u, second), (0x250u, third), (0x2000u, ProjectFiles.Pattern(16)));
+            using (var standIn = new StandIn("Lpc2xxxIsp", "sectors=" + device))
+            {
+                Project project = files.Load(standIn.HostPort, Step("Lpc2xxxIsp", ProjectFiles.Target(image, device), ProgramFlash(256)));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+
+                Assert.Equal(new[] { "00000000", "00000100", "00000200" },
+                    standIn.Lines.Where(l => l.StartsWith("WRITE 0000")).Select(l => l.Substring(6, 8)));
+                var memory = standIn.Memory;
+                Assert.Equal(second, Enumerable.Range(0x150, 0x40).Select(a => memory[(uint)a]));
+                Assert.Equal(third, Enumerable.Range(0x250, 0x10).Select(a => memory[(uint)a]));
+            }
+        }
+
+        [Fact]
+        public void Lpc43xxOneByteImageIsErasedAndProgrammedButNotAfterARefusedRamWrite()
+        {
+            string device = files.FlashDevice("lpc43xx.xml", 0x1A000000, 0x2000, 4);
+            string step = Step("Lpc43xxIsp", ProjectFiles.Target(files.Hex("byte.hex", 0x1A002000, new byte[] { 0x5A }), device),
+                Erase("EraseSectors") + ProgramFlash(512));
+            using (var standIn = new StandIn("Lpc2xxxIsp", "sectors=" + device, "lpc43xx"))
+            {
+                Assert.True(files.Load(standIn.HostPort, step).Steps[0].Operation.Execute());
+
+                Assert.Equal(new[] { "1A002000-1A003FFF" }, standIn.Erased);
+                Assert.Equal(0x5A, standIn.Memory[0x1A002000]);
+            }
+            // Every RAM write is answered with an error code, so nothing may be copied to flash.
+            using (var standIn = new StandIn("Lpc2xxxIsp", "sectors=" + device, "lpc43xx", "fail=W:10"))
+            {
+                Assert.False(files.Load(standIn.HostPort, step).Steps[0].Operation.Execute());
+
+                Assert.Empty(standIn.Memory);
+            }
+        }
+
+        [Fact]
         public void CopyAnsweredWithAnErrorCodeFailsTheStep()
         {
             string device = files.FlashDevice("lpc2xxx.xml", 0, 0x400, 4);

@@ -71,6 +71,32 @@ namespace FlashMe.Tests
         }
 
         [Fact]
+        public void OneByteImageIsErasedInEveryFlashProgrammedAndWrittenToRamAndAGapIsFilled()
+        {
+            string device = files.FlashDevice("lpc43xx.xml", 0x1A000000, 0x1000, 4);
+            byte[] second = ProjectFiles.Pattern(0x40, 1);
+            using (var standIn = new StandIn("Mbl", "sectors=" + device))
+            {
+                Project project = files.Load(standIn.HostPort, Step("MBL", 1, ProjectFiles.Target(files.Hex("byte.hex", 0x1A001000, new byte[] { 0x5A }), device),
+                    Op("EraseFlashOperationSettings", "<EraseTypes>EraseSectors</EraseTypes>") + Op("EraseExternalFlashOperationSettings", "<EraseTypes>EraseSectors</EraseTypes>")
+                    + Op("EraseSpifiFlashOperationSettings", "<EraseTypes>EraseSectors</EraseTypes>") + Op("ProgramFlashOperationSettings") + Op("ProgramRamOperationSettings"))
+                    // A gap inside the second block: that block is written once, with the gap erased.
+                    + Step("MBL", 1, ProjectFiles.Target(files.Hex("gap.hex", (0x1A002000u, ProjectFiles.Pattern(0x120)), (0x1A002150u, second)), device),
+                    Op("ProgramFlashOperationSettings", "<MaxBufferLength>256</MaxBufferLength>")));
+
+                Assert.True(project.Steps[0].Operation.Execute());
+                Assert.True(project.Steps[1].Operation.Execute());
+
+                string[] lines = standIn.Lines;
+                Assert.Equal(Enumerable.Repeat("1A001000-1A001FFF", 3), standIn.Erased);
+                foreach (string command in new[] { "WF", "WR" })
+                    Assert.Equal(0x5A, Records.WrittenAfter(lines, "CMD @1 " + command + " ")[0x1A001000]);
+                Assert.Equal(new[] { "1A002000", "1A002100" }, lines.Where(l => l.StartsWith("WRITE 1A002")).Select(l => l.Substring(6, 8)));
+                Assert.Equal(second, Bytes(standIn.Memory, 0x1A002150, 0x40));
+            }
+        }
+
+        [Fact]
         public void VersionReplyOutsideOneToFourStopsTheStepWithItsMessage()
         {
             string device = files.FlashDevice("lpc43xx.xml", 0x1A000000, 0x1000, 4);

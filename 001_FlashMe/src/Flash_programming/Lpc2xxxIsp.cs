@@ -217,9 +217,9 @@ namespace FlashMe.Flash_programming
 		/// <returns>RETURN CODE.</returns>
 		public bool WriteToRAM(uint startAddress, byte[] buffer, int offset, int count, SetPercentCompletedMethod setPercentCompletedMethod)
 		{
-			// The byte count sent in the command is taken from buffer.Length.
-			ispConnection.WriteLine("W " + startAddress.ToString() + " " + buffer.Length.ToString());
-			logger.Info("Writing: W " + startAddress.ToString() + " " + buffer.Length.ToString() + ".");
+			// The byte count sent in the command is count, the bytes that are sent.
+			ispConnection.WriteLine("W " + startAddress.ToString() + " " + count.ToString());
+			logger.Info("Writing: W " + startAddress.ToString() + " " + count.ToString() + ".");
 			string result = ispConnection.ReadLine();
 			logger.Info("Got response: " + result);
 			if ((ReturnCodes)Enum.Parse(typeof(ReturnCodes), result) != ReturnCodes.CMD_SUCCESS)
@@ -282,8 +282,8 @@ namespace FlashMe.Flash_programming
 				}
 
 				lineStart++;
-				// Progress is computed over lines.Length - 1 lines, so the last line reports 100.
-				setPercentCompletedMethod(100.0 * lineStart / (lines.Length - 1));
+				// Progress is computed over lines.Length lines, so the last line reports 100.
+				setPercentCompletedMethod(100.0 * lineStart / lines.Length);
 			}
 
 			return true;

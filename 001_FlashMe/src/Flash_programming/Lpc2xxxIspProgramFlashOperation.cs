@@ -67,8 +67,8 @@ namespace FlashMe.Flash_programming
 			uint blankStartSectorNumber = 0;
 			uint blankEndSectorNumber = 0;
 
-			// Addresses are assumed to be in ascending order. The gap test below relies on
-			// consecutive entries differing by 1.
+			// Addresses are assumed to be in ascending order. The block test below relies on
+			// that.
 			uint[] addresses = memoryMap.Addresses;
 
 			SetPercentCompleted(0);
@@ -79,7 +79,11 @@ namespace FlashMe.Flash_programming
 			// index throw.
 			blankStartSectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(addresses[0]);
 			blankEndSectorNumber = blankStartSectorNumber;
-			UInt32 startAddress = addresses[0];
+			// Each copy is one block of maxBufferLength bytes on a block boundary, so bytes before
+			// the first address in its block are the erased value.
+			UInt32 startAddress = addresses[0] - addresses[0] % (uint)maxBufferLength;
+			while (startAddress + byteBuffer.Count < addresses[0])
+				byteBuffer.Add(flashDevice.InitialErasedContent);
 			byteBuffer.Add(memoryMap.Get(addresses[0]));
 			for (i = 1; i < (uint)addresses.Length; i++)
 			{
@@ -94,10 +98,10 @@ namespace FlashMe.Flash_programming
 				{
 					// First check if there are any gabs in the data that needs copying.
 					blankEndSectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(addresses[i]);
-					// A chunk is flushed when the data stops being contiguous, the buffer is full,
-					// or the next byte lies in another sector. This keeps each copy inside a
-					// single sector.
-					if ((addresses[i] - addresses[i - 1] != 1) ||
+					// A chunk is flushed when the next byte lies past its block, the buffer is
+					// full, or the next byte lies in another sector. This keeps each copy inside a
+					// single sector; a gap inside the block is filled with the erased value below.
+					if ((addresses[i] - startAddress >= maxBufferLength) ||
 						byteBuffer.Count >= maxBufferLength ||
 						blankEndSectorNumber != blankStartSectorNumber)
 					{
@@ -112,7 +116,10 @@ namespace FlashMe.Flash_programming
 						}
 
 						// Copy data to ram
-						isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted));
+						if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+						{
+							return false;
+						}
 
 						// The sector must be prepared before every copy, so this is repeated for
 						// each chunk.
@@ -125,39 +132,44 @@ namespace FlashMe.Flash_programming
 							return false;
 						}
 
-						// The byte that triggered the flush begins the next chunk at its own
-						// address.
-						startAddress = addresses[i];
+						// The block of the byte that triggered the flush begins the next chunk.
+						startAddress = addresses[i] - addresses[i] % (uint)maxBufferLength;
 						blankStartSectorNumber = blankEndSectorNumber;
 
 						byteBuffer.Clear();
 					}
 
+					while (startAddress + byteBuffer.Count < addresses[i])
+						byteBuffer.Add(flashDevice.InitialErasedContent);
 					byteBuffer.Add(memoryMap.Get(addresses[i]));
-					// The last address flushes whatever remains in the buffer, since no later byte
-					// will trigger a flush.
-					if (i + 1 == addresses.Length && byteBuffer.Count > 0)
+				}
+			}
+
+			// After the last address whatever remains in the buffer is flushed, since no later
+			// byte will trigger a flush.
+			if (byteBuffer.Count > 0)
+			{
+				if (byteBuffer.Count < maxBufferLength)
+				{
+					for (int pad = byteBuffer.Count; pad < maxBufferLength; pad++)
 					{
-						if (byteBuffer.Count < maxBufferLength)
-						{
-							for (int pad = byteBuffer.Count; pad < maxBufferLength; pad++)
-							{
-								byteBuffer.Add(flashDevice.InitialErasedContent);
-							}
-						}
-
-						// Copy data to ram
-						isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted));
-
-						isp.PrepareSectorsForWriteOperation(blankStartSectorNumber, blankStartSectorNumber);
-						bool success = isp.CopyRAMToFlash(startAddress, bufferAddress, maxBufferLength);
-
-						SetPercentCompleted((int)((i * 100) / (addresses.Length - 1)));
-						if (!success)
-						{
-							return false;
-						}
+						byteBuffer.Add(flashDevice.InitialErasedContent);
 					}
+				}
+
+				// Copy data to ram
+				if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+				{
+					return false;
+				}
+
+				isp.PrepareSectorsForWriteOperation(blankStartSectorNumber, blankStartSectorNumber);
+				bool success = isp.CopyRAMToFlash(startAddress, bufferAddress, maxBufferLength);
+
+				SetPercentCompleted((int)((i * 100) / addresses.Length));
+				if (!success)
+				{
+					return false;
 				}
 			}
 

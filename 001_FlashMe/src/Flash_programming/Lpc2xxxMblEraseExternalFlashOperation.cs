@@ -43,9 +43,7 @@ namespace FlashMe.Flash_programming
                         isFirstOccurrence = false;
                         lastSectorNumber = currentSectorNumber;
                         bool bSucceded = mbl.EraseExternalSectors(flashDevice.FlashSectorMap.GetSector(currentSectorNumber).StartAddress);
-                        // With one address this divides by zero; with more, the value is 100 times
-                        // i over the last index.
-                        SetPercentCompleted(100 * i / (addresses.Length - 1));
+                        SetPercentCompleted(100 * i / addresses.Length);
                         if (!bSucceded)
                         {
                             return false;

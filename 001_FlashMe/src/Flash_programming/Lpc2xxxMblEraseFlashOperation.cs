@@ -42,7 +42,7 @@ namespace FlashMe.Flash_programming
                         // The call takes the base address of sector 0 and a start and end sector
                         // number, here the same one.
                         bool bSucceded = mbl.EraseSectors(flashDevice.FlashSectorMap.GetSector(0).StartAddress, currentSectorNumber, currentSectorNumber);
-                        SetPercentCompleted(100 * i / (addresses.Length - 1));
+                        SetPercentCompleted(100 * i / addresses.Length);
                         if (!bSucceded)
                         {
                             return false;

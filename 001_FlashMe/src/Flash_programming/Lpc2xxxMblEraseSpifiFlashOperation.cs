@@ -40,7 +40,7 @@ namespace FlashMe.Flash_programming
                         isFirstOccurrence = false;
                         lastSectorNumber = currentSectorNumber;
                         bool bSucceded = mbl.EraseSpifiSectors(flashDevice.FlashSectorMap.GetSector(currentSectorNumber).StartAddress);
-                        SetPercentCompleted(100 * i / (addresses.Length - 1));
+                        SetPercentCompleted(100 * i / addresses.Length);
                         if (!bSucceded)
                         {
                             return false;

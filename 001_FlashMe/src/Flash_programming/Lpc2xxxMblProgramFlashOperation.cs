@@ -57,7 +57,10 @@ namespace FlashMe.Flash_programming
                         bufferFirstAddress = addresses[i];
                         lastSectorNumber = sectorNumber;
                     }
-                    else if ((addresses[i] - addresses[i - 1] != 1) || (bufferAccumulator.Count >= maxBufferLength) || (sectorNumber != lastSectorNumber))
+                    // A block is written once the next address lies past it or in another sector;
+                    // a gap inside the block is filled with the erased value below, so no padding
+                    // covers a later block.
+                    else if ((addresses[i] - bufferFirstAddress >= maxBufferLength) || (bufferAccumulator.Count >= maxBufferLength) || (sectorNumber != lastSectorNumber))
                     {
                         if (bufferAccumulator.Count < maxBufferLength)
                         {
@@ -80,6 +83,10 @@ namespace FlashMe.Flash_programming
                         lastSectorNumber = sectorNumber;
                         bufferAccumulator.Clear();
                     }
+                    while (bufferFirstAddress + bufferAccumulator.Count < addresses[i])
+                    {
+                        bufferAccumulator.Add(flashDevice.InitialErasedContent);
+                    }
                     bufferAccumulator.Add(memoryMap.Get(addresses[i]));
                     // The last block is flushed at the end of the map or when the next address
                     // lies beyond the device.
@@ -97,7 +104,7 @@ namespace FlashMe.Flash_programming
 
                             bool bSucceded = Write(bufferFirstAddress, lastSectorNumber, bufferAccumulator.ToArray());
 
-                            SetPercentCompleted((int)((100 * i) / (addresses.Length - 1)));
+                            SetPercentCompleted((int)((100 * i) / addresses.Length));
 
                             if (!bSucceded)
                             {

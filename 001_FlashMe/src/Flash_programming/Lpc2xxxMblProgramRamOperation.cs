@@ -51,17 +51,18 @@ namespace FlashMe.Flash_programming
                     bufferAccumulator.Clear();
                 }
                 bufferAccumulator.Add(memoryMap.Get(addresses[i]));
-                // With one address the loop never runs, so that byte is never written.
-                if (i + 1 == addresses.Length)
-                {
-                    bool bSucceded = mbl.WriteToRAM(bufferFirstAddress, bufferAccumulator.ToArray());
-                    if (!bSucceded)
-                    {
-                        return false;
-                    }
-                    SetPercentCompleted((int)((100 * i) / (addresses.Length - 1)));
-                }
                 SetPercentCompleted((int)((100 * i) / (addresses.Length - 1)));
+            }
+
+            // The last chunk is written after the loop, so a single address is written too.
+            if (bufferAccumulator.Count > 0)
+            {
+                bool bSucceded = mbl.WriteToRAM(bufferFirstAddress, bufferAccumulator.ToArray());
+                if (!bSucceded)
+                {
+                    return false;
+                }
+                SetPercentCompleted(100);
             }
 
             return true;

@@ -76,9 +76,8 @@ namespace FlashMe.Flash_programming
             logger.Info("Writing: P " + startSectorNumber.ToString() + " " + endSectorNumber.ToString() + " " + flashBank.ToString() + ".");
             string previousResponse = ispConnection.ReadLine();
             logger.Info("Got response: " + previousResponse);
-            // Enum.Parse throws when the response is not a known return code name or number, so an
-            // unexpected or empty reply raises an exception instead of returning false.
-            if ((Lpc2xxxIsp.ReturnCodes)Enum.Parse(typeof(Lpc2xxxIsp.ReturnCodes), previousResponse) == Lpc2xxxIsp.ReturnCodes.CMD_SUCCESS)
+            // An unexpected or empty reply is not a return code, so it returns false.
+            if (Enum.TryParse(previousResponse, out Lpc2xxxIsp.ReturnCodes returnCode) && returnCode == Lpc2xxxIsp.ReturnCodes.CMD_SUCCESS)
                 return true;
             else
                 return false;

@@ -52,9 +52,7 @@ namespace FlashMe.Flash_programming
                         // through the erase result.
                         isp.PrepareSectorsForWriteOperation(memoryMapSectorNumber, memoryMapSectorNumber, flashBank);
                         bool result = isp.EraseSectors(memoryMapSectorNumber, memoryMapSectorNumber, flashBank);
-                        // With a single address the divisor is zero and this throws
-                        // DivideByZeroException.
-                        SetPercentCompleted((100 * memoryMapIndex) / (memoryMapAddresses.Length - 1));
+                        SetPercentCompleted((100 * memoryMapIndex) / memoryMapAddresses.Length);
                         if (!result)
                             return false;
                     }

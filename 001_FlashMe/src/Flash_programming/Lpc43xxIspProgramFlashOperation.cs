@@ -40,7 +40,11 @@ namespace FlashMe.Flash_programming
             // empty memory map throws here.
             memoryMapSectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(memoryMapAddresses[0]);
             previousMemoryMapSectorNumber = memoryMapSectorNumber;
-            uint startAddress = memoryMapAddresses[0];
+            // Each copy is one block of maxBufferLength bytes on a block boundary, so bytes before
+            // the first address in its block are the erased value.
+            uint startAddress = memoryMapAddresses[0] - memoryMapAddresses[0] % (uint)maxBufferLength;
+            while (startAddress + list.Count < memoryMapAddresses[0])
+                list.Add(flashDevice.InitialErasedContent);
 
             list.Add(memoryMap.Get(memoryMapAddresses[0]));
             for (uint memoryMapIndex = 1; memoryMapIndex < memoryMapAddresses.Length; ++memoryMapIndex)
@@ -51,10 +55,10 @@ namespace FlashMe.Flash_programming
                 if (memoryMapAddresses[memoryMapIndex] >= flashDevice.FlashSectorMap.GetSector(0).StartAddress && memoryMapAddresses[memoryMapIndex] <= flashDevice.FlashSectorMap.GetSector(flashDevice.FlashSectorMap.NumberOfSectors - 1).EndAddress)
                 {
                     memoryMapSectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(memoryMapAddresses[memoryMapIndex]);
-                    // A chunk is flushed when the addresses stop being contiguous, the buffer is
-                    // full, or the sector changes; for example addresses 0x100 and 0x102 start a
-                    // new chunk.
-                    if ((memoryMapAddresses[memoryMapIndex] - memoryMapAddresses[memoryMapIndex - 1] != 1 || list.Count >= maxBufferLength || memoryMapSectorNumber != previousMemoryMapSectorNumber))
+                    // A chunk is flushed when the address lies past its block, the buffer is
+                    // full, or the sector changes; a gap inside the block is filled with the
+                    // erased value below.
+                    if ((memoryMapAddresses[memoryMapIndex] - startAddress >= maxBufferLength || list.Count >= maxBufferLength || memoryMapSectorNumber != previousMemoryMapSectorNumber))
                     {
                         if (list.Count < maxBufferLength)
                         {
@@ -64,7 +68,8 @@ namespace FlashMe.Flash_programming
                                 list.Add(flashDevice.InitialErasedContent);
                         }
 
-                        isp.WriteToRAM(bufferAddress, list.ToArray(), 0, list.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted));
+                        if (!isp.WriteToRAM(bufferAddress, list.ToArray(), 0, list.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+                            return false;
 
                         // The prepare uses the sector of the chunk being flushed, not the sector
                         // of the address that caused the flush.
@@ -75,31 +80,35 @@ namespace FlashMe.Flash_programming
                             return false;
 
 
-                        startAddress = memoryMapAddresses[memoryMapIndex];
+                        startAddress = memoryMapAddresses[memoryMapIndex] - memoryMapAddresses[memoryMapIndex] % (uint)maxBufferLength;
                         previousMemoryMapSectorNumber = memoryMapSectorNumber;
                         list.Clear();
                     }
 
+                    while (startAddress + list.Count < memoryMapAddresses[memoryMapIndex])
+                        list.Add(flashDevice.InitialErasedContent);
                     list.Add(memoryMap.Get(memoryMapAddresses[memoryMapIndex]));
-                    // The last address triggers a final flush here, because the loop has no step
-                    // after it ends.
-                    if (memoryMapIndex + 1 == memoryMapAddresses.Length && list.Count > 0)
-                    {
-                        if (list.Count < maxBufferLength)
-                        {
-                            for (int i = list.Count; i < maxBufferLength; ++i)
-                                list.Add(flashDevice.InitialErasedContent);
-                        }
-
-                        isp.WriteToRAM(bufferAddress, list.ToArray(), 0, list.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted));
-
-                        isp.PrepareSectorsForWriteOperation(previousMemoryMapSectorNumber, previousMemoryMapSectorNumber, flashBank);
-                        bool result = isp.CopyRAMToFlash(startAddress, bufferAddress, maxBufferLength);
-                        SetPercentCompleted((int)(100 * (ulong)memoryMapIndex / ((ulong)memoryMapAddresses.Length - 1)));
-                        if (!result)
-                            return false;
-                    }
                 }
+            }
+
+            // The remaining chunk is flushed after the last address, because no later address
+            // triggers it.
+            if (list.Count > 0)
+            {
+                if (list.Count < maxBufferLength)
+                {
+                    for (int i = list.Count; i < maxBufferLength; ++i)
+                        list.Add(flashDevice.InitialErasedContent);
+                }
+
+                if (!isp.WriteToRAM(bufferAddress, list.ToArray(), 0, list.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+                    return false;
+
+                isp.PrepareSectorsForWriteOperation(previousMemoryMapSectorNumber, previousMemoryMapSectorNumber, flashBank);
+                bool result = isp.CopyRAMToFlash(startAddress, bufferAddress, maxBufferLength);
+                SetPercentCompleted(100);
+                if (!result)
+                    return false;
             }
 
             SetPercentCompleted(100);

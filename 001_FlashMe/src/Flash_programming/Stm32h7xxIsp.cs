@@ -78,13 +78,13 @@ namespace FlashMe.Flash_programming
             {
                 syncTries += 1;
 
+                // Clears the echo and mute state from an earlier session before the sync byte is
+                // sent, so its echo is not drained and the first read is taken at face value.
+                connection.TxEchoDetectedReset();
                 connection.WriteByte(0x7F);
                 logger.Info($"Writing: SYNCHRONIZATION command (0x{(byte)0x7F:X2}).");
                 try
                 {
-                    // Clears the echo and mute state from an earlier session so the first read is
-                    // taken at face value.
-                    connection.TxEchoDetectedReset();
                     byte response = connection.ReadByte(500);
                     logger.Info($"Got response: 0x{response:X2}.");
                     if (response == ACK_RESPONSE)
@@ -271,7 +271,7 @@ namespace FlashMe.Flash_programming
 
                 byte[] dataBuffer = BitConverter.GetBytes(address).Reverse().ToArray();
                 connection.WriteData(dataBuffer, 0, dataBuffer.Length);
-                logger.Info($"Writing: Address (0x{address.ToString("X8")}) bytes (MSB - LSB) 0x{dataBuffer[0]}, 0x{dataBuffer[1]}, 0x{dataBuffer[2]}, 0x{dataBuffer[3]}.");
+                logger.Info($"Writing: Address (0x{address.ToString("X8")}) bytes (MSB - LSB) 0x{dataBuffer[0]:X2}, 0x{dataBuffer[1]:X2}, 0x{dataBuffer[2]:X2}, 0x{dataBuffer[3]:X2}.");
                 byte checkSum = CalculateChecksum(dataBuffer);
                 connection.WriteByte(checkSum);
                 logger.Info($"Writing: Address checksum 0x{checkSum.ToString("X2")}.");

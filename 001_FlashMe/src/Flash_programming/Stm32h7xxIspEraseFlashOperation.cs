@@ -62,8 +62,7 @@ namespace FlashMe.Flash_programming
                         previousSectorNumber = currentSectorNumber;
 
                         bool erased = isp.EraseSectors(currentSectorNumber, currentSectorNumber);
-                        // A single-address image divides by zero here.
-                        SetPercentCompleted((100 * i) / (addresses.Length - 1));
+                        SetPercentCompleted((100 * i) / addresses.Length);
                         if (!erased)
                         {
                             return false;

@@ -46,7 +46,10 @@ namespace FlashMe.Flash_programming
                     {
                         bufferStartAddress = addresses[i];
                     }
-                    else if (addresses[i] - addresses[i - 1] != 1 || buffer.Count >= maxBufferLength)
+                    // A block is written once the next address lies past it; a gap inside the
+                    // block is filled with the erased value below, so no padding covers a later
+                    // block.
+                    else if (addresses[i] - bufferStartAddress >= maxBufferLength || buffer.Count >= maxBufferLength)
                     {
                         if (buffer.Count < maxBufferLength)
                         {
@@ -67,6 +70,10 @@ namespace FlashMe.Flash_programming
                         buffer.Clear();
                     }
 
+                    while (bufferStartAddress + buffer.Count < addresses[i])
+                    {
+                        buffer.Add(flashDevice.InitialErasedContent);
+                    }
                     buffer.Add(memoryMap.Get(addresses[i]));
 
                     // Flushes when the image ends or when the next address leaves flash, so a
@@ -84,7 +91,7 @@ namespace FlashMe.Flash_programming
                             }
     
                             bool written = isp.WriteToMemory(bufferStartAddress, buffer.ToArray());
-                            SetPercentCompleted(100 * i / (addresses.Length - 1));
+                            SetPercentCompleted(100 * i / addresses.Length);
                             if (!written)
                             {
                                 return false;

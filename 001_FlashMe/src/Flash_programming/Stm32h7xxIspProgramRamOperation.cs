@@ -50,17 +50,16 @@ namespace FlashMe.Flash_programming
 
                 buffer.Add(memoryMap.Get(addresses[i]));
 
-                // The last block is flushed here. A single-address image never enters the loop and
-                // is never written.
-                if (i + 1 == addresses.Length && buffer.Count > 0)
-                {
-                    if (!isp.WriteToMemory(bufferStartAddress, buffer.ToArray()))
-                    {
-                        return false;
-                    }
-                }
-
                 SetPercentCompleted(100d * i / addresses.Length);
+            }
+
+            // The last block is flushed after the loop, so a single-address image is written too.
+            if (buffer.Count > 0)
+            {
+                if (!isp.WriteToMemory(bufferStartAddress, buffer.ToArray()))
+                {
+                    return false;
+                }
             }
             
             SetPercentCompleted(100);

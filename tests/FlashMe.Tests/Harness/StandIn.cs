@@ -96,6 +96,15 @@ namespace FlashMe.Tests.Harness
             return fileName;
         }
 
+        /// <summary>An Intel HEX file of several blocks, with gaps between them; returns its path.</summary>
+        public string Hex(string name, params (uint Address, byte[] Data)[] blocks)
+        {
+            string end = Record(0, 1, new byte[0]);
+            string text = string.Concat(blocks.Select(b => File.ReadAllText(Hex(name, b.Address, b.Data)).Replace(end, "")));
+            File.WriteAllText(Path.Combine(Folder, name), text + end);
+            return Path.Combine(Folder, name);
+        }
+
         private static string Record(uint offset, byte type, byte[] data)
         {
             byte[] bytes = new[] { (byte)data.Length, (byte)(offset >> 8), (byte)offset, type }.Concat(data).ToArray();
