@@ -235,12 +235,13 @@ namespace IppFileUpload
         private void SendNotificationToInstrument(IppConnection ippConnection, bool isSuccessfull)
         {
             // N52 is sent only after every file has uploaded. N53 is sent before returning false
-            // on a cancel or a failed file.
+            // on a cancel or a failed file. Neither polls ShouldCancel: after a Cancel it is already
+            // set and would drop N53.
             var command = (isSuccessfull) ?
                 new IppCommand("SET", "N52", IppCommandResultType.Success, IppCommandErrorType.Standard) :
                 new IppCommand("SET", "N53", IppCommandResultType.Success, IppCommandErrorType.Standard);
 
-            IppCommandResult<IEnumerable<TaggedValue>> commandResult = IppTools.SendCommand(ippConnection, command, this.ShouldCancel);
+            IppCommandResult<IEnumerable<TaggedValue>> commandResult = IppTools.SendCommand(ippConnection, command, () => false);
 
             logger.Info($"Sent notification({isSuccessfull}) to instrument, with result: 'was canceled': {commandResult.WasCanceled}, 'was error': {commandResult.WasError}.");
         }

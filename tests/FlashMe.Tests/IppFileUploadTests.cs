@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using FlashMe.Tests.Harness;
@@ -96,6 +97,25 @@ namespace FlashMe.Tests
                 "CMD SET N52", "NOTE N52" }, File.ReadAllLines(Record));
             Assert.Equal("second", File.ReadAllText(Path.Combine(Store, "import", "project", "sub", "b.txt")));
             Assert.Equal("top", File.ReadAllText(Path.Combine(Store, "import", "project", "c.txt")));
+        }
+
+        [Fact]
+        public void CancelDuringAnUploadStillTellsTheInstrumentN53()
+        {
+            Zip(Path.Combine(folder, "two", "third.zip"), "big.txt", new string('x', 8000000));
+            Process process = Start(pty.HostPort, Instructions("ProfileAutotest"));
+
+            Assert.True(Window.Until(() => File.ReadAllText(Record).Contains("big.txt")));
+            string window = Xdotool("search --name \"^Ipp File Upload$\"");
+            Xdotool($"mousemove --window {window} 167 131 click 1");
+
+            Assert.Equal(1, Finish(process));
+            string[] record = File.ReadAllLines(Record);
+            Assert.Equal(new[] { "CMD OPEN 8000000 /import/project/big.txt", "CMD SET N53", "NOTE N53" }, record.Skip(record.Length - 3));
+            // The instrument's answer to N53 is waited for, not dropped by the Cancel.
+            Assert.Contains(File.ReadAllLines(Path.Combine(Repo.Root, "002_IppFileUpload", "bin", "Debug", "log.txt"))
+                .SkipWhile(line => !line.EndsWith("PortName = " + pty.HostPort)),
+                line => line.EndsWith("Sent notification(False) to instrument, with result: 'was canceled': False, 'was error': False."));
         }
 
         [Theory]
