@@ -11,7 +11,7 @@ namespace IppFileUpload
     {
         public string SerialPort
         {
-            // Assumes a port is selected; the constructor selects index 0.
+            // Assumes a port is selected; the constructor selects index 0 when there are ports.
             get { return ((SerialPortInfo)this.comboBoxSerialPort.SelectedItem).Name; }
             set
             {
@@ -47,7 +47,8 @@ namespace IppFileUpload
 
             var availablePorts = SerialPortInfo.GetAvailablePorts();
             this.comboBoxSerialPort.Items.AddRange(availablePorts.ToArray());
-            this.comboBoxSerialPort.SelectedIndex = 0;
+            if (availablePorts.Count > 0)
+                this.comboBoxSerialPort.SelectedIndex = 0;
 
             // Matching ignores case, and && binds tighter than ||. The last matching port wins;
             // with no match the first port stays selected.
