@@ -176,10 +176,11 @@ namespace IppFileUpload
                 // returns.
                 Application.Run(new MainForm(portName, baudrate, instructionsFile, cspX, cspY));
             }
-            catch
+            catch (Exception ex)
             {
-                // Any exception from parsing or from the form's message loop is reported only
-                // through exit code 1; the exception itself is not logged.
+                // Any exception from parsing or from the form's message loop is logged and sets
+                // exit code 1.
+                logger.Info("ERROR: " + ex.Message);
                 ExitCode = 1;
             }
 
