@@ -100,5 +100,17 @@ namespace FlashMe.Tests
             // The reset writes the last of three registers.
             Assert.Equal("WRITE 401BC088 00000020", lines.Last());
         }
+
+        [Fact]
+        public void BlHostStepWithNoTargetSelectedSkipsProgramming()
+        {
+            Project project = Load("BlHostIsp", ProjectFiles.Target(files.Hex("image.hex", 0x60000000, ProjectFiles.Pattern(30)),
+                files.FlashDevice("flexspi.xml", 0x60000000, 0x1000, 4), "(false)"), Op("ProgramFlashOperationSettings"));
+
+            Assert.True(project.Steps[0].Operation.Execute());
+
+            Assert.True(project.Steps[0].Operation.IsSkipped);
+            Assert.DoesNotContain(File.ReadAllLines(record), l => l.Contains("flash-image"));
+        }
     }
 }

@@ -3422,6 +3422,11 @@ namespace FlashMe.Flash_programming
 			}
 			TargetSettings correctTarget = GetTheCorrectTargetSettings(targetsSettings, null, "", null, "", "");
 
+			if (correctTarget == null)
+			{
+				logger.Info("Unhandled target.");
+			}
+
 			if (operationsSettings.EraseFlashOperationSettings.ShouldExecute)
 			{
 				logger.Info("Trying to erase Flash.");
@@ -3435,7 +3440,7 @@ namespace FlashMe.Flash_programming
 			}
 
 
-			if (operationsSettings.ProgramFlashOperationSettings.ShouldExecute)
+			if (operationsSettings.ProgramFlashOperationSettings.ShouldExecute && correctTarget != null)
 			{
 				BlHostIspProgramFlashOperation programFile =
 				new BlHostIspProgramFlashOperation(blHostIsp, correctTarget.MemoryMapSettings.HexFileName);
