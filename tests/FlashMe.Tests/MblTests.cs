@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -10,7 +11,8 @@ namespace FlashMe.Tests
 {
     /// <summary>
     /// Relay-chain steps (MBL, and Lpc2xxx ISP, Stm32h7xx ISP and XCP through one relay) run through
-    /// StepOperation.Execute against the stand-in relay (Devices.exe Mbl) and the device behind it.
+    /// StepOperation.Execute against the stand-in relay (Devices.exe Mbl) and the device behind it;
+    /// one runs FlashMe.exe itself, to see it exit.
     /// </summary>
     [Collection("Host tool environment")]
     public class MblTests : IDisposable
@@ -162,6 +164,28 @@ namespace FlashMe.Tests
 
                 Assert.Equal(new[] { "08004000-0800412B" }, standIn.Erased);
                 Assert.Equal(image, Bytes(standIn.Memory, 0x08004000, image.Length));
+            }
+        }
+
+        [Fact]
+        public void FlashMeExitsAfterAnXcpStepThatRunsNoBootCommander()
+        {
+            using (var standIn = new StandIn("Mbl", "next=Xcp"))
+            using (var port = new ListedPort(7, standIn.HostPort))
+            {
+                // Program flash is not selected, so no client connects to the XCP server. The Expert
+                // window draws the memory map from its addresses and sizes.
+                string target = ProjectFiles.Target(files.Hex("image.hex", 0, ProjectFiles.Pattern(64)), files.FlashDevice("flash.xml", 0, 4096, 4))
+                    .Replace("</HexFileName>", "</HexFileName><EndAddress>4096</EndAddress><BlockSize>256</BlockSize><RowSize>8</RowSize>");
+                files.Load(port.Name, Step("XCPIsp", 2, target, "<ProgramFlashOperationSettings><ShouldExecute>false</ShouldExecute></ProgramFlashOperationSettings>"));
+                string exe = Path.Combine(Repo.Root, "001_FlashMe", "bin", "Debug", "FlashMe.exe");
+                using (Process flashMe = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" -mode=Expert -project=\"{Path.Combine(files.Folder, "project.fmp")}\" "
+                    + $"-port={port.Name} -autostart -autoclose") { UseShellExecute = false }))
+                {
+                    bool exited = flashMe.WaitForExit(30000);
+                    if (!exited) flashMe.Kill();
+                    Assert.True(exited);
+                }
             }
         }
 

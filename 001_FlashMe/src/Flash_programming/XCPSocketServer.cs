@@ -91,6 +91,8 @@ namespace FlashMe.Flash_programming
 
             this.ispConnection = ispConnection;
             Thread startThread = new Thread(new ThreadStart(ServerThread));
+            // In the background, so a server that no client connects to lets the program exit.
+            startThread.IsBackground = true;
             startThread.Start();
         }
 
@@ -124,6 +126,7 @@ namespace FlashMe.Flash_programming
             HandleClient(clientSocket);
 
             clientSocket.Close();
+            serverSocket.Close();
         }
 
         private void HandleClient(Socket clientSocket)
