@@ -132,7 +132,7 @@ namespace FlashMe.Flash_programming {
 			bool success;
 
 			try {
-				Process myProcess = new System.Diagnostics.Process();
+				using Process myProcess = new System.Diagnostics.Process();
 				myProcess.StartInfo.UseShellExecute = false;
 				myProcess.StartInfo.FileName = "blhost.exe";
 				myProcess.StartInfo.Arguments = interfaceFlag + " " + flags;

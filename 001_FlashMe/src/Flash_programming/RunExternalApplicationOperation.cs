@@ -30,7 +30,7 @@ namespace FlashMe.Flash_programming
         {
             SetPercentCompleted(0);
 
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo.FileName = application;
             process.StartInfo.Arguments = arguments;
             // Shell execute is kept so the program gets its own window that can be brought to the

@@ -101,7 +101,7 @@ namespace FlashMe.Flash_programming
         {
             try
             {
-                var proc = new Process
+                using var proc = new Process
                 {
                     StartInfo =
                         {

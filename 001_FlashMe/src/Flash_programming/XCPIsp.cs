@@ -65,7 +65,7 @@ namespace FlashMe.Flash_programming
                 timeoutFlags      += $"-t5={XCPSocketServer.T5} "; // T5 - max. reset to boot mode delay time
                 timeoutFlags      += $"-t6={XCPSocketServer.T6} "; // T6 - max. Gap between two frames
 
-                Process p = new Process();
+                using Process p = new Process();
                 p.StartInfo.UseShellExecute = false;
                 p.StartInfo.FileName = "BootCommander.exe";
                 // The port is read when the process is started, so it matches whatever port the
