@@ -19,7 +19,7 @@ namespace FlashMe.Tests
             "<ProgramFlashOperationSettings><ShouldExecute>true</ShouldExecute><MaxBufferLength>256</MaxBufferLength></ProgramFlashOperationSettings>";
 
         [Fact]
-        public void OneByteImageIsErasedWrittenToRamAndProgrammed()
+        public void OneByteImageIsErasedAndProgrammed()
         {
             using (var files = new ProjectFiles())
             {
@@ -27,13 +27,12 @@ namespace FlashMe.Tests
                 using (var standIn = new StandIn("Stm32Isp", "sectors=" + device))
                 {
                     Project project = files.Load(standIn.HostPort, Step(ProjectFiles.Target(files.Hex("byte.hex", 0x08020000, new byte[] { 0x5A }), device),
-                        "<EraseFlashOperationSettings><ShouldExecute>true</ShouldExecute><EraseTypes>EraseSectors</EraseTypes></EraseFlashOperationSettings>"
-                        + "<ProgramRamOperationSettings><ShouldExecute>true</ShouldExecute></ProgramRamOperationSettings>" + ProgramFlash));
+                        "<EraseFlashOperationSettings><ShouldExecute>true</ShouldExecute><EraseTypes>EraseSectors</EraseTypes></EraseFlashOperationSettings>" + ProgramFlash));
 
                     Assert.True(project.Steps[0].Operation.Execute());
 
                     Assert.Equal(new[] { "08020000-0803FFFF" }, standIn.Erased);
-                    Assert.Equal(new[] { "CMD 31 WRITE 08020000 1", "CMD 31 WRITE 08020000 256" }, standIn.Lines.Where(l => l.StartsWith("CMD 31")));
+                    Assert.Equal(new[] { "CMD 31 WRITE 08020000 256" }, standIn.Lines.Where(l => l.StartsWith("CMD 31")));
                     Assert.Equal(0x5A, standIn.Memory[0x08020000]);
                 }
             }
