@@ -33,7 +33,9 @@ namespace FlashMe.Tests
 
         private static string Step(ProjectFiles files, string information, string operations, string protocol = "Lpc2xxxIsp", bool alreadyInitialized = false)
         {
-            string target = ProjectFiles.Target(files.Hex("image.hex", 0, ProjectFiles.Pattern(64)), files.FlashDevice("flash.xml", 0, 4096, 4));
+            // With the memory layout the Expert window draws.
+            string target = ProjectFiles.Target(files.Hex("image.hex", 0, ProjectFiles.Pattern(64)), files.FlashDevice("flash.xml", 0, 4096, 4))
+                .Replace("</HexFileName>", "</HexFileName><EndAddress>4096</EndAddress><BlockSize>256</BlockSize><RowSize>8</RowSize>");
             return $"<Step><Information>{information}</Information><Operation><ProtocolSettings><AlreadyInitialized>{alreadyInitialized.ToString().ToLower()}</AlreadyInitialized>"
                 + $"<ProtocolType>{protocol}</ProtocolType><BaudRate>115200</BaudRate></ProtocolSettings>{target}<OperationsSettings>{operations}</OperationsSettings></Operation></Step>";
         }
@@ -144,20 +146,63 @@ namespace FlashMe.Tests
         }
 
         [Fact]
-        public void NormalMode_ProjectThatDoesNotParse_ShowsErrorAndStaysUsable()
+        public void ProjectThatDoesNotParse_ShowsErrorAndStaysUsable()
         {
             using (var files = new ProjectFiles())
             {
                 string bad = Path.Combine(files.Folder, "bad.fmp");
                 File.WriteAllText(bad, "<Project><Steps>");
-                using (var window = new Window("-project=" + bad))
-                {
-                    Assert.Equal(new[] { "Error opening project file!" }, window.Messages);
-                    Assert.False(window.Read("runButton", (Button b) => b.Enabled));
-                    string good = Project(files, Step(files, "", ""));
-                    window.On(f => f.ProjectFileName = good);
-                    Assert.True(window.Read("runButton", (Button b) => b.Enabled));
-                }
+                string good = Project(files, Step(files, "", ""));
+                foreach (string mode in new[] { "Normal", "Expert" })
+                    using (var window = new Window("-mode=" + mode, "-project=" + bad))
+                    {
+                        Assert.Equal(new[] { "Error opening project file!" }, window.Messages);
+                        Assert.False(window.Read("runButton", (Button b) => b.Enabled));
+                        window.On(f => f.ProjectFileName = good);
+                        Assert.True(window.Read("runButton", (Button b) => b.Enabled));
+
+                        // A bad file opened later leaves the loaded project and its name.
+                        window.On(f => f.ProjectFileName = bad);
+                        Assert.Equal(2, window.Messages.Length);
+                        Assert.EndsWith(good, window.Read("projectGroupBox", (GroupBox g) => g.Text));
+                    }
+            }
+        }
+
+        [Fact]
+        public void RunWithNoPortSelected_ShowsErrorAndStaysUsable()
+        {
+            using (var files = new ProjectFiles())
+            {
+                string project = Project(files, Step(files, "", "", "None"));
+                foreach (string mode in new[] { "Normal", "Expert" })
+                    using (var window = new Window("-mode=" + mode, "-project=" + project))
+                    {
+                        // As when no serial port is listed. The click is posted, not invoked, as Run
+                        // shows its message box before it returns.
+                        window.On(f => { Window.Find<ComboBox>(f, "comPortComboBox").Items.Clear(); return 0; });
+                        window.On(f => f.BeginInvoke(new MethodInvoker(Window.Find<Button>(f, "runButton").PerformClick)));
+                        Assert.True(Window.Until(() => window.Messages.Length > 0));
+                        Assert.Equal(new[] { "No serial port selected!" }, window.Messages);
+                        Assert.True(window.Read("runButton", (Button b) => b.Enabled && b.Text == "Run"));
+                    }
+            }
+        }
+
+        [Fact]
+        public void ExpertMode_ClosingDuringRun_EndsTheRunQuietly()
+        {
+            using (var files = new ProjectFiles())
+            using (var port = new ListedPort(7, "/dev/null"))
+            using (var window = new Window("-mode=Expert", "-project=" + Project(files, Step(files, "<ShouldAutoContinue>false</ShouldAutoContinue>", "", "None")), "-port=" + port.Name))
+            {
+                // Closed while the step waits for Continue; the window takes a moment to close after
+                // the run is cancelled, so the worker is released before the window is gone.
+                window.Click("runButton");
+                Assert.True(Window.Until(() => window.Read("runButton", (Button b) => b.Text) == "Continue"));
+                window.On(f => { f.FormClosed += delegate { Thread.Sleep(300); }; f.Close(); return 0; });
+                Assert.True(window.Closed(10000));
+                Assert.Empty(window.Messages);
             }
         }
 

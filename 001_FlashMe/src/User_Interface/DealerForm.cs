@@ -44,6 +44,10 @@ namespace FlashMe.User_Interface
         /// </summary>
         private Operation operation;
         private bool shouldStop;
+        /// <summary>
+        /// Set when the window closes, so a worker still running reports nothing to it.
+        /// </summary>
+        private volatile bool closed;
 
         /// <summary>
         /// Errors are logged and shown rather than thrown, and the wait window is closed whatever
@@ -277,6 +281,13 @@ namespace FlashMe.User_Interface
         /// </summary>
         private void RunProject()
         {
+            // The worker reads the selected port for each step.
+            if (comPortComboBox.SelectedItem == null)
+            {
+                MessageBox.Show("No serial port selected!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                return;
+            }
+
             ShouldStop = false;
 
             // In case of starting, initialize the worker thread
@@ -312,7 +323,7 @@ namespace FlashMe.User_Interface
         {
             Action invokeProjectFinish = delegate
             {
-                Invoke(new MethodInvoker(delegate
+                if (!closed) Invoke(new MethodInvoker(delegate
                 {
                     MessageBox.Show("All steps were successfully finished.", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     SetUIControls(WorkingStates.LoadProject);
@@ -323,7 +334,7 @@ namespace FlashMe.User_Interface
 
             Action<Exception> invokeExceptionHandler = delegate(Exception e)
             {
-                Invoke(new MethodInvoker(delegate
+                if (!closed) Invoke(new MethodInvoker(delegate
                 {
                     MessageBox.Show(e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     SetUIControls(WorkingStates.LoadProject);
@@ -333,7 +344,7 @@ namespace FlashMe.User_Interface
 
             Action invokeProjectCanceled = delegate
             {
-                Invoke(new MethodInvoker(delegate
+                if (!closed) Invoke(new MethodInvoker(delegate
                 {
                     MessageBox.Show("Operation canceled!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     SetUIControls(WorkingStates.LoadProject);
@@ -412,13 +423,13 @@ namespace FlashMe.User_Interface
                 Invoke(new MethodInvoker(delegate
                 {
                     step.Operation.ParentFormRectangle = Bounds;
-                    // Assumes a port is selected. With no ports listed, SelectedItem is null and
-                    // the exception ends the run in the catch below.
+                    // RunProject starts or continues a run only with a port selected.
                     step.Operation.ProtocolSettings.ComPortName = ((SerialPortInfo)comPortComboBox.SelectedItem).Name;
                 }));
 
-                // Get notified when operation begins
-                step.Operation.OperationBeginning += delegate(object sender, OperationBeginningEventArgs e)
+                // Get notified when operation begins; removed again when the step ends, since the
+                // same step runs again on the next run.
+                EventHandler<OperationBeginningEventArgs> operationBeginning = delegate(object sender, OperationBeginningEventArgs e)
                 {
                     this.operation = e.Operation;
                     operation.PercentCompletedChange += delegate(object operationSender, PercentCompletedEventArgs operationE)
@@ -435,6 +446,7 @@ namespace FlashMe.User_Interface
                         operationTextLabel.Text = operation.Name;
                     }));
                 };
+                step.Operation.OperationBeginning += operationBeginning;
 
                 // Invoke the operation.
                 try
@@ -491,6 +503,10 @@ namespace FlashMe.User_Interface
                 {
                     invokeExceptionHandler(e);
                     return;
+                }
+                finally
+                {
+                    step.Operation.OperationBeginning -= operationBeginning;
                 }
 
                 // True if the operation has been stopped
@@ -555,6 +571,7 @@ namespace FlashMe.User_Interface
             // In case of closing the window while it is working, cancel the operation.
             if (workerThread.IsAlive == true)
             {
+                closed = true;
                 CancelProject();
             }
         }

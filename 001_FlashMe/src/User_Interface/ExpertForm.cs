@@ -47,6 +47,11 @@ namespace FlashMe.User_Interface
 
         private bool shouldStop;
 
+        /// <summary>
+        /// Set when the window closes, so a worker still running reports nothing to it.
+        /// </summary>
+        private volatile bool closed;
+
         private IContainer components = null;
 
         private MenuStrip menuStrip;
@@ -262,8 +267,8 @@ namespace FlashMe.User_Interface
         }
 
         /// <summary>
-        /// Deserialization errors are only logged here. `project` keeps its previous value, or
-        /// stays null, and `LoadProject` then does nothing when it is null.
+        /// Deserialization errors are logged here and passed on to the `ProjectFileName` setter,
+        /// which shows them. `project` and the shown file name then keep their previous values.
         /// </summary>
         private void GetProject(string fileName)
         {
@@ -276,6 +281,7 @@ namespace FlashMe.User_Interface
             catch
             {
                 logger.Info("Project file deserialization failed.");
+                throw;
             }
             projectGroupBox.Text = fileName;
         }
@@ -327,6 +333,12 @@ namespace FlashMe.User_Interface
 
         private void RunProject()
         {
+            // The worker reads the selected port for each step.
+            if (comPortComboBox.SelectedItem == null)
+            {
+                MessageBox.Show("No serial port selected!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                return;
+            }
             ShouldStop = false;
             // A `Thread` object can be started only once. After a run finishes, a new one is
             // created on the same `ExecuteProject` entry point.
@@ -371,7 +383,7 @@ namespace FlashMe.User_Interface
         {
             MethodInvoker executionSuccessful = delegate
             {
-                Invoke((MethodInvoker)delegate
+                if (!closed) Invoke((MethodInvoker)delegate
                 {
                     if (!AutoClose)
                     {
@@ -386,7 +398,7 @@ namespace FlashMe.User_Interface
             };
             StringMethodInvoker executionFailed = delegate (string message)
             {
-                Invoke((MethodInvoker)delegate
+                if (!closed) Invoke((MethodInvoker)delegate
                 {
                     MessageBox.Show(message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                     SetUIControls(WorkingStates.LoadProject);
@@ -394,7 +406,7 @@ namespace FlashMe.User_Interface
             };
             MethodInvoker operationCanceled = delegate
             {
-                Invoke((MethodInvoker)delegate
+                if (!closed) Invoke((MethodInvoker)delegate
                 {
                     MessageBox.Show("Operation canceled!", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     SetUIControls(WorkingStates.LoadProject);
@@ -406,8 +418,8 @@ namespace FlashMe.User_Interface
             {
                 step = project.Steps[i];
                 logger.Info("Current step: {0}", i + 1);
-                // The port name and form bounds are read on the UI thread. The ComboBox must
-                // therefore have a selection, or `SelectedItem.ToString()` throws inside `Invoke`.
+                // The port name and form bounds are read on the UI thread. `RunProject` starts a
+                // run only with a port selected.
                 Invoke((MethodInvoker)delegate
                 {
                     step.Operation.ParentFormRectangle = Bounds;
@@ -434,9 +446,9 @@ namespace FlashMe.User_Interface
                         return;
                     }
                 }
-                // This handler is attached on every run. If the same `Step` object is run again
-                // without reloading the project, its handlers pile up and each one fires.
-                step.Operation.OperationBeginning += delegate (object sender, OperationBeginningEventArgs e)
+                // This handler is attached on every run and removed when the step ends, since the
+                // same `Step` object runs again unless the project is reloaded.
+                EventHandler<OperationBeginningEventArgs> operationBeginning = delegate (object sender, OperationBeginningEventArgs e)
                 {
                     operation = e.Operation;
                     // Progress maps onto the memory map of the selected tab. Erase operations mark
@@ -465,6 +477,7 @@ namespace FlashMe.User_Interface
                         operationTextLabel.Text = operation.Name;
                     });
                 };
+                step.Operation.OperationBeginning += operationBeginning;
                 try
                 {
                     // A false result is a cancel when the operation reports `IsStopped`, and a
@@ -486,6 +499,10 @@ namespace FlashMe.User_Interface
                 {
                     executionFailed(ex.Message);
                     return;
+                }
+                finally
+                {
+                    step.Operation.OperationBeginning -= operationBeginning;
                 }
                 // Catches a cancel that arrives after an operation has already completed, so the
                 // next step does not start.
@@ -557,6 +574,7 @@ namespace FlashMe.User_Interface
             base.OnClosed(e);
             if (workerThread.IsAlive)
             {
+                closed = true;
                 CancelProject();
             }
         }
