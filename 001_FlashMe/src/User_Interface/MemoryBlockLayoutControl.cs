@@ -90,8 +90,13 @@ namespace FlashMe.User_Interface
             memoryBlockControls = new MemoryBlockControl[blockCount];
             memorySizeLabels = new Label[rowCount];
 
-            // Removes the previous grid's cells and labels so that only the new set is laid out.
+            // Removes the previous grid's cells and labels so that only the new set is laid out,
+            // and disposes them, since removing a control does not free its window handle.
+            Control[] oldControls = new Control[this.Controls.Count];
+            this.Controls.CopyTo(oldControls, 0);
             this.Controls.Clear();
+            foreach (Control oldControl in oldControls)
+                oldControl.Dispose();
 
             //Create the various block controls
             for (Int32 index = 0; index < blockCount; index++)
@@ -114,12 +119,13 @@ namespace FlashMe.User_Interface
         }
 
         /// <summary>
-        /// Returns until a grid exists. LABEL_WIDTH is reserved on the right, and MIN_MARGIN
-        /// spacing goes before, between and after the cells in both directions.
+        /// Returns until a grid exists, and while the fields are ones CreateControls rejects, as
+        /// the grid it kept was not built from them. LABEL_WIDTH is reserved on the right, and
+        /// MIN_MARGIN spacing goes before, between and after the cells in both directions.
         /// </summary>
         private void PositionAndSizeControls()
         {
-            if (memoryBlockControls == null)
+            if (memoryBlockControls == null || startAddress >= endAddress || blockSize < 1 || rowBlockCount < 1)
                 return;
 
             Int32 blockCount = (Int32)Math.Ceiling(1.0 * (endAddress - startAddress) / blockSize);
@@ -161,7 +167,11 @@ namespace FlashMe.User_Interface
                     graphics.Dispose();
                 }
 
+                // A label's own font from the previous pass is disposed; an inherited one is not.
+                Font oldFont = memorySizeLabels[index].Font;
                 memorySizeLabels[index].Font = textFont;
+                if (oldFont != this.Font)
+                    oldFont.Dispose();
             }
         }
 

@@ -31,7 +31,7 @@ namespace FlashMe.User_Interface
             this.parent = parent;
             Point pointToBeCenter = new Point(parent.Location.X + parent.Width / 2 - (Width / 2), parent.Location.Y + parent.Height / 2 - (Height / 2));
 
-            StartPosition = FormStartPosition.CenterScreen;
+            StartPosition = FormStartPosition.Manual;
             Location = pointToBeCenter;
         }   
 
