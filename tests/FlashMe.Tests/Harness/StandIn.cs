@@ -85,24 +85,25 @@ namespace FlashMe.Tests.Harness
             Directory.CreateDirectory(Folder);
         }
 
-        /// <summary>An Intel HEX file of one block of data (extended linear address, then 16-byte data records); returns its path.</summary>
-        public string Hex(string name, uint address, byte[] data)
+        /// <summary>An Intel HEX file of one block of data; returns its path.</summary>
+        public string Hex(string name, uint address, byte[] data) => Hex(name, (address, data));
+
+        /// <summary>
+        /// An Intel HEX file of blocks of data, with gaps between them (each an extended linear
+        /// address, then 16-byte data records); returns its path.
+        /// </summary>
+        public string Hex(string name, params (uint Address, byte[] Data)[] blocks)
         {
-            var text = new StringBuilder(Record(0, 4, new[] { (byte)(address >> 24), (byte)(address >> 16) }));
-            for (int i = 0; i < data.Length; i += 16)
-                text.Append(Record((address + (uint)i) & 0xFFFF, 0, data.Skip(i).Take(16).ToArray()));
+            var text = new StringBuilder();
+            foreach ((uint address, byte[] data) in blocks)
+            {
+                text.Append(Record(0, 4, new[] { (byte)(address >> 24), (byte)(address >> 16) }));
+                for (int i = 0; i < data.Length; i += 16)
+                    text.Append(Record((address + (uint)i) & 0xFFFF, 0, data.Skip(i).Take(16).ToArray()));
+            }
             string fileName = Path.Combine(Folder, name);
             File.WriteAllText(fileName, text + Record(0, 1, new byte[0]));
             return fileName;
-        }
-
-        /// <summary>An Intel HEX file of several blocks, with gaps between them; returns its path.</summary>
-        public string Hex(string name, params (uint Address, byte[] Data)[] blocks)
-        {
-            string end = Record(0, 1, new byte[0]);
-            string text = string.Concat(blocks.Select(b => File.ReadAllText(Hex(name, b.Address, b.Data)).Replace(end, "")));
-            File.WriteAllText(Path.Combine(Folder, name), text + end);
-            return Path.Combine(Folder, name);
         }
 
         private static string Record(uint offset, byte type, byte[] data)
