@@ -128,7 +128,7 @@ namespace FlashMe.Flash_programming {
 		}
 
 		private bool ExecuteBlHostCommand(string flags,LineProcessor lineProcessCb) {
-			int exitStatus; //This code gets set after the blhost command
+			int responseStatus; //This code gets set after the blhost command
 			bool success;
 
 			try {
@@ -138,9 +138,9 @@ namespace FlashMe.Flash_programming {
 				myProcess.StartInfo.Arguments = interfaceFlag + " " + flags;
 				myProcess.StartInfo.CreateNoWindow = true;
 				myProcess.StartInfo.RedirectStandardOutput = true;
-				exitStatus = 0;
+				responseStatus = 0;
 
-				// Runs on a thread-pool thread as lines arrive. exitStatus keeps the value from
+				// Runs on a thread-pool thread as lines arrive. responseStatus keeps the value from
 				// the last "Response status = " line seen.
 				myProcess.OutputDataReceived += (object s, DataReceivedEventArgs e) => {
 					if(!string.IsNullOrEmpty(e.Data)) {
@@ -155,7 +155,7 @@ namespace FlashMe.Flash_programming {
 							int start = matchIdx + match.Length;
 							int end = start;
 							while(end < line.Length && char.IsDigit(line[end])) end++; // Sets end index at first non-digit char
-							Int32.TryParse(line.Substring(start, end - start), out exitStatus); // If parsing fails the out parameter is set to 0
+							Int32.TryParse(line.Substring(start, end - start), out responseStatus); // If parsing fails the out parameter is set to 0
 						}
 					}
 				};
@@ -163,14 +163,14 @@ namespace FlashMe.Flash_programming {
 				myProcess.Start();
 				myProcess.BeginOutputReadLine();
 				// WaitForExit() without a timeout also waits for the redirected output to end, so
-				// exitStatus is final when it is read below. It blocks until blhost exits.
+				// responseStatus is final when it is read below. It blocks until blhost exits.
 				myProcess.WaitForExit();
 
-				int terminatedProcessResult = myProcess.ExitCode;
+				int exitCode = myProcess.ExitCode;
 
 				// Success needs both a process exit code of 0 and a response status of 0.
-				success = (terminatedProcessResult == 0  && exitStatus == 0);
-				logger.Info($"BLhost Result code: {terminatedProcessResult}, Response status: {exitStatus}");
+				success = (exitCode == 0  && responseStatus == 0);
+				logger.Info($"BLhost Result code: {exitCode}, Response status: {responseStatus}");
 			}
 			catch(Exception ex) {
 				//There was a problem calling the application: (System.Exception, System.InvalidOperationException, System.ComponentModel.Win32Exception)

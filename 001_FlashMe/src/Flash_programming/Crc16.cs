@@ -20,20 +20,20 @@ namespace FlashMe.Flash_programming
 
       private void GenerateCrc16Table(){
          crc16Table=new UInt16[256];
-         UInt16 i;
-         UInt16 j=0x8408;
+         UInt16 remainder;
+         UInt16 polynomial=0x8408;
 
-         for(UInt16 value=0;value<256;value++){
-            i=value;
+         for(UInt16 dividend=0;dividend<256;dividend++){
+            remainder=dividend;
 
-            for(UInt16 c=8;c>=1;--c){
-               if((i & 0x1)==0x0001)
-                  i=(UInt16)((i >> 1) ^ j);
+            for(UInt16 bit=8;bit>=1;--bit){
+               if((remainder & 0x1)==0x0001)
+                  remainder=(UInt16)((remainder >> 1) ^ polynomial);
                else
-                  i>>=1;
+                  remainder>>=1;
             }
 
-            crc16Table[value]=i;
+            crc16Table[dividend]=remainder;
          }
       }
 

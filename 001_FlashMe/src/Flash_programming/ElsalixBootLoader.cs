@@ -253,8 +253,7 @@ namespace FlashMe.Flash_programming
             Packet packet = new Packet(0, distance, Packet.Directions.Right, ASCIIEncoding.ASCII.GetBytes(message));
             flashNet.Deliver(packet);
             Packet result = flashNet.Receive();
-            ushort crc = BitConverter.ToUInt16(result.Content, 0);
-            return crc;
+            return BitConverter.ToUInt16(result.Content, 0);
         }
 
         /// <summary>

@@ -6,7 +6,7 @@ namespace FlashMe.Flash_programming
     /// </summary>
     public class ElsalixBootLoaderIspConnection : IIspConnection
     {
-        private ElsalixBootLoader mbl;
+        private ElsalixBootLoader bootLoader;
 
         public void WriteLine(string line)
         {
@@ -27,9 +27,9 @@ namespace FlashMe.Flash_programming
             return 0;
         }
 
-        public ElsalixBootLoaderIspConnection(ElsalixBootLoader mbl)
+        public ElsalixBootLoaderIspConnection(ElsalixBootLoader bootLoader)
         {
-            this.mbl = mbl;
+            this.bootLoader = bootLoader;
         }
     }
 }

@@ -70,9 +70,9 @@ namespace FlashMe.Flash_programming
             byte[] array = new byte[2];
             array[0] = (byte)serialPort.ReadByte();
             array[1] = (byte)serialPort.ReadByte();
-            UInt16 ln = BitConverter.ToUInt16(array, 0);
-            byte[] buffer = new byte[ln];
-            for (int i = 0; i < ln; i++)
+            UInt16 length = BitConverter.ToUInt16(array, 0);
+            byte[] buffer = new byte[length];
+            for (int i = 0; i < length; i++)
             {
                 buffer[i] = (byte)serialPort.ReadByte();
             }

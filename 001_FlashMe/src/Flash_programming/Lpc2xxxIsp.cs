@@ -229,21 +229,21 @@ namespace FlashMe.Flash_programming
 
 			// The data is uuencoded in lines of up to 45 bytes. The first character of each line
 			// encodes that line's byte count.
-			string[] lines = UUCode.Encode(buffer, offset, count, 45);
+			string[] lines = UUCode.Encode(buffer, offset, count, UUCode.MAX_LINE_LENGTH);
 
 			int checkSum = 0;
-			int lineCheckSum = 0;
+			int blockByteCount = 0;
 			int lineOffset = 0;
 			int lineStart = 0;
 			int linesSinglePass = 0;
-			int echoCount = 0;
+			int resendCount = 0;
 
 			while (lineStart < lines.Length)
 			{
 				// This adds up the byte counts of the lines in the current block, so after the
 				// block it equals the number of raw bytes sent. For example, 20 full lines give 20
 				// * 45 = 900.
-				lineCheckSum += UUCode.DecodeByte(lines[lineStart][0]);
+				blockByteCount += UUCode.DecodeByte(lines[lineStart][0]);
 
 				ispConnection.WriteLine(lines[lineStart]);
 				linesSinglePass++;
@@ -251,7 +251,7 @@ namespace FlashMe.Flash_programming
 				// board answers each checksum.
 				if ((lineStart + 1) % 20 == 0 || lineStart == lines.Length - 1)
 				{
-					checkSum = CalculateCheckSum(buffer, offset + lineOffset, lineCheckSum);
+					checkSum = CalculateCheckSum(buffer, offset + lineOffset, blockByteCount);
 
 					ispConnection.WriteLine(checkSum.ToString());
 					result = ispConnection.ReadLine();
@@ -259,24 +259,24 @@ namespace FlashMe.Flash_programming
 					{
 						// On "OK" the raw-data position moves past the confirmed block, so the
 						// next checksum covers only new bytes.
-						lineOffset += lineCheckSum;
-						echoCount = 0;
+						lineOffset += blockByteCount;
+						resendCount = 0;
 					}
 					else
 					{
 						// A block whose checksum is not answered with "OK" is resent. A fourth
 						// failure in a row aborts the transfer.
-						if (echoCount == 3)
+						if (resendCount == 3)
 						{
 							return false;
 						}
 
 						// Moves lineStart back so the lines of the rejected block are sent again.
 						lineStart -= linesSinglePass;
-						echoCount++;
+						resendCount++;
 					}
 
-					lineCheckSum = 0;
+					blockByteCount = 0;
 					// The counter starts again at 0 for the lines of the new block.
 					linesSinglePass = 0;
 				}

@@ -35,9 +35,9 @@ namespace FlashMe.Flash_programming
                 // The first line read here is discarded (with echo on it is the "0" coming back);
                 // only the second line is checked for "OK".
                 ispConnection.ReadLine();
-                string previousResponse = ispConnection.ReadLine();
-                logger.Info("Got response: " + previousResponse);
-                return previousResponse == "OK" ? true : false;
+                string response = ispConnection.ReadLine();
+                logger.Info("Got response: " + response);
+                return response == "OK";
             }
 
             return false;
@@ -74,10 +74,10 @@ namespace FlashMe.Flash_programming
             // for example "P 3 3 0".
             ispConnection.WriteLine("P " + startSectorNumber.ToString() + " " + endSectorNumber.ToString() + " " + flashBank.ToString());
             logger.Info("Writing: P " + startSectorNumber.ToString() + " " + endSectorNumber.ToString() + " " + flashBank.ToString() + ".");
-            string previousResponse = ispConnection.ReadLine();
-            logger.Info("Got response: " + previousResponse);
+            string result = ispConnection.ReadLine();
+            logger.Info("Got response: " + result);
             // An unexpected or empty reply is not a return code, so it returns false.
-            if (Enum.TryParse(previousResponse, out Lpc2xxxIsp.ReturnCodes returnCode) && returnCode == Lpc2xxxIsp.ReturnCodes.CMD_SUCCESS)
+            if (Enum.TryParse(result, out Lpc2xxxIsp.ReturnCodes returnCode) && returnCode == Lpc2xxxIsp.ReturnCodes.CMD_SUCCESS)
                 return true;
             else
                 return false;
@@ -94,9 +94,9 @@ namespace FlashMe.Flash_programming
             // otherwise the bootloader refuses the erase.
             ispConnection.WriteLine("E " + startSectorNumber.ToString() + " " + endSectorNumber.ToString() + " " + flashBank.ToString());
             logger.Info("Writing: E " + startSectorNumber.ToString() + " " + endSectorNumber.ToString() + " " + flashBank.ToString() + ".");
-            string previousResponse = ispConnection.ReadLine();
-            logger.Info("Got response: " + previousResponse);
-            if ((Lpc2xxxIsp.ReturnCodes)Enum.Parse(typeof(Lpc2xxxIsp.ReturnCodes), previousResponse) == Lpc2xxxIsp.ReturnCodes.CMD_SUCCESS)
+            string result = ispConnection.ReadLine();
+            logger.Info("Got response: " + result);
+            if ((Lpc2xxxIsp.ReturnCodes)Enum.Parse(typeof(Lpc2xxxIsp.ReturnCodes), result) == Lpc2xxxIsp.ReturnCodes.CMD_SUCCESS)
                 return true;
             else
                 return false;

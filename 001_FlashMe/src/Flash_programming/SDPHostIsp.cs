@@ -94,7 +94,7 @@ namespace FlashMe.Flash_programming
         private bool ExecuteSDPHostCommand(string flags)
         {
             // The default line handler claims no line, so every output line is logged.
-            return ExecuteSDPHostCommand(flags, delegate (string i) { return false; });
+            return ExecuteSDPHostCommand(flags, delegate (string line) { return false; });
         }
 
         private bool ExecuteSDPHostCommand(string flags, LineProcessor lineProcessCb)
@@ -131,10 +131,10 @@ namespace FlashMe.Flash_programming
                 proc.BeginOutputReadLine();
 
                 proc.WaitForExit();
-                var result = proc.ExitCode;
+                var exitCode = proc.ExitCode;
                 // Only exit code 0 counts as success; an exception in start or wait is logged and
                 // returns false.
-                var success = result == 0;
+                var success = exitCode == 0;
 
                 logger.Info(string.Format("SDPhost Result code: {0}", proc.ExitCode));
                 return success;

@@ -17,17 +17,17 @@ namespace FlashMe.Flash_programming
         #region Properties
         public uint StartAddress
         {
-            get { return this.startAddress; }
+            get { return startAddress; }
         }
         public uint EndAddress
         {
-            get { return this.endAddress; }
+            get { return endAddress; }
         }
         public uint Size
         {
             // Because the end is inclusive, this is one less than the byte count; 0x1000 to 0x1FFF
             // gives 0xFFF.
-            get { return this.endAddress - this.startAddress; }
+            get { return endAddress - startAddress; }
         }
         #endregion
 
@@ -82,7 +82,7 @@ namespace FlashMe.Flash_programming
         #region Properties
         public uint NumberOfSectors
         {
-            get { return (uint)(this.sectors.Length); }
+            get { return (uint)(sectors.Length); }
         }
         #endregion
 

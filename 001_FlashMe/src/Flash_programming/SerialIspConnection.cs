@@ -15,7 +15,7 @@ namespace FlashMe.Flash_programming
         #region Properties
         public SerialPort SerialPort
         {
-            get { return this.serialPort; }
+            get { return serialPort; }
         }
         #endregion
 

@@ -433,7 +433,7 @@ namespace FlashMe.Flash_programming
                     System.Threading.Thread.Sleep(10);
                     
                     // Looks like the response was ACK.
-                    return 0x79;
+                    return ACK_RESPONSE;
                 }
 
                 byte[] buffer = ReadAllData(skip + 1, timeoutInMs);

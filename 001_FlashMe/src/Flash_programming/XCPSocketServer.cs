@@ -43,7 +43,7 @@ namespace FlashMe.Flash_programming
                 return null;
             }
 
-            this.ispConnection.WriteData(data, 4, data.Length - 4, Packet.Directions.RightCAN);
+            ispConnection.WriteData(data, 4, data.Length - 4, Packet.Directions.RightCAN);
 
             byte[] response = new byte[1024];
             try
@@ -59,12 +59,12 @@ namespace FlashMe.Flash_programming
                 // Waits 20 ms less than the client's own timeout so a reply can reach it before it
                 // gives up.
                 int actualWaitTime = maxWaitTime - 20;
-                var numOfBytesRead = this.ispConnection.ReadData(response, 0, 1024, actualWaitTime, Packet.Directions.RightCAN);
+                var numOfBytesRead = ispConnection.ReadData(response, 0, 1024, actualWaitTime, Packet.Directions.RightCAN);
 
-                byte[] data2 = new byte[numOfBytesRead];
-                Array.Copy(response, 0, data2, 0, numOfBytesRead);
+                byte[] responseData = new byte[numOfBytesRead];
+                Array.Copy(response, 0, responseData, 0, numOfBytesRead);
 
-                return data2;
+                return responseData;
             }
             catch 
             {
@@ -90,7 +90,7 @@ namespace FlashMe.Flash_programming
             timeOuts.Add(0xC9, T1);
 
             this.ispConnection = ispConnection;
-            Thread startThread = new Thread(new ThreadStart(ServerThread));
+            Thread startThread = new Thread(ServerThread);
             // In the background, so a server that no client connects to lets the program exit.
             startThread.IsBackground = true;
             startThread.Start();
@@ -156,7 +156,7 @@ namespace FlashMe.Flash_programming
                         Buffer.BlockCopy(responseData, 0, toBeSent, 4, responseData.Length);
                         clientSocket.Send(toBeSent);
 
-                        this.sendCounter++;
+                        sendCounter++;
                     }
                 }
                 catch (SocketException)
