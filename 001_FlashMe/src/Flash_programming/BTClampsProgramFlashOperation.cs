@@ -30,7 +30,7 @@ namespace FlashMe.Flash_programming
       private UInt16 crc16(Byte[] data) {
 		  UInt32 crc = 0xFFFF;
 		  foreach (var b in data) {
-			  int x = 0xff & (int)b;
+			  int x = 0xff & b;
 			  for (int i = 0; i < 8; i++) {
 				  if (((crc & 1) ^ (x & 1)) == 1)
 					  crc = (crc >> 1) ^ 0x8408;

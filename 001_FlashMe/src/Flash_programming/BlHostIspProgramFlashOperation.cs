@@ -26,7 +26,7 @@ namespace FlashMe.Flash_programming
          base.Execute();
          SetPercentCompleted(0.0);
          // A failed write returns false and leaves progress at the last reported percentage.
-         if(!isp.WriteFileToExternalFlash(filename,this.SetPercentCompleted)) return false;
+         if(!isp.WriteFileToExternalFlash(filename,SetPercentCompleted)) return false;
          SetPercentCompleted(100.0);
          return true;
       }

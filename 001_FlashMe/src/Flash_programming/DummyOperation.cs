@@ -3,8 +3,8 @@ namespace FlashMe.Flash_programming
  
    class DummyOperation:Operation
     {
-        private string text;
-        public override string Name { get=>text; }
+        private string name;
+        public override string Name { get=>name; }
 
         private bool Nop()
         {
@@ -24,6 +24,6 @@ namespace FlashMe.Flash_programming
             base.Execute();
             return Nop();
         }
-        public DummyOperation(string text) { this.text = text; }
+        public DummyOperation(string name) { this.name = name; }
     }   
 }

@@ -116,7 +116,7 @@ namespace FlashMe.Flash_programming
 						}
 
 						// Copy data to ram
-						if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+						if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, DontSetOutsidePercentCompleted))
 						{
 							return false;
 						}
@@ -158,7 +158,7 @@ namespace FlashMe.Flash_programming
 				}
 
 				// Copy data to ram
-				if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+				if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, DontSetOutsidePercentCompleted))
 				{
 					return false;
 				}

@@ -45,10 +45,10 @@ namespace FlashMe.Flash_programming
                     return false;
                 }
 
-                Sector sectorOne = flashDevice.FlashSectorMap.GetSector(0);
-                Sector sectorTwo = flashDevice.FlashSectorMap.GetSector(flashDevice.FlashSectorMap.NumberOfSectors - 1);
+                Sector firstFlashSector = flashDevice.FlashSectorMap.GetSector(0);
+                Sector lastFlashSector = flashDevice.FlashSectorMap.GetSector(flashDevice.FlashSectorMap.NumberOfSectors - 1);
 
-                if (addresses[i] >= sectorOne.StartAddress && addresses[i] <= sectorTwo.EndAddress)
+                if (addresses[i] >= firstFlashSector.StartAddress && addresses[i] <= lastFlashSector.EndAddress)
                 {
                     sectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(addresses[i]);
 
@@ -90,7 +90,7 @@ namespace FlashMe.Flash_programming
                     bufferAccumulator.Add(memoryMap.Get(addresses[i]));
                     // The last block is flushed at the end of the map or when the next address
                     // lies beyond the device.
-                    if ((i + 1 == addresses.Length) || (addresses[i + 1] > sectorTwo.EndAddress))
+                    if ((i + 1 == addresses.Length) || (addresses[i + 1] > lastFlashSector.EndAddress))
                     {
                         if (bufferAccumulator.Count > 0)
                         {

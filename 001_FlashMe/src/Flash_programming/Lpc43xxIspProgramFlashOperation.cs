@@ -35,7 +35,7 @@ namespace FlashMe.Flash_programming
             uint[] memoryMapAddresses = memoryMap.Addresses;
 
             SetPercentCompleted(0);
-            List<byte> list = new List<byte>(maxBufferLength);
+            List<byte> byteBuffer = new List<byte>(maxBufferLength);
             // The first address is read without a range check and without a bounds check, so an
             // empty memory map throws here.
             memoryMapSectorNumber = flashDevice.FlashSectorMap.GetSectorNumber(memoryMapAddresses[0]);
@@ -43,10 +43,10 @@ namespace FlashMe.Flash_programming
             // Each copy is one block of maxBufferLength bytes on a block boundary, so bytes before
             // the first address in its block are the erased value.
             uint startAddress = memoryMapAddresses[0] - memoryMapAddresses[0] % (uint)maxBufferLength;
-            while (startAddress + list.Count < memoryMapAddresses[0])
-                list.Add(flashDevice.InitialErasedContent);
+            while (startAddress + byteBuffer.Count < memoryMapAddresses[0])
+                byteBuffer.Add(flashDevice.InitialErasedContent);
 
-            list.Add(memoryMap.Get(memoryMapAddresses[0]));
+            byteBuffer.Add(memoryMap.Get(memoryMapAddresses[0]));
             for (uint memoryMapIndex = 1; memoryMapIndex < memoryMapAddresses.Length; ++memoryMapIndex)
             {
                 if (CheckForStop())
@@ -58,17 +58,17 @@ namespace FlashMe.Flash_programming
                     // A chunk is flushed when the address lies past its block, the buffer is
                     // full, or the sector changes; a gap inside the block is filled with the
                     // erased value below.
-                    if ((memoryMapAddresses[memoryMapIndex] - startAddress >= maxBufferLength || list.Count >= maxBufferLength || memoryMapSectorNumber != previousMemoryMapSectorNumber))
+                    if ((memoryMapAddresses[memoryMapIndex] - startAddress >= maxBufferLength || byteBuffer.Count >= maxBufferLength || memoryMapSectorNumber != previousMemoryMapSectorNumber))
                     {
-                        if (list.Count < maxBufferLength)
+                        if (byteBuffer.Count < maxBufferLength)
                         {
                             // Short chunks are padded with the erased value up to maxBufferLength
                             // because the copy always writes maxBufferLength bytes.
-                            for (int i = list.Count; i < maxBufferLength; ++i)
-                                list.Add(flashDevice.InitialErasedContent);
+                            for (int i = byteBuffer.Count; i < maxBufferLength; ++i)
+                                byteBuffer.Add(flashDevice.InitialErasedContent);
                         }
 
-                        if (!isp.WriteToRAM(bufferAddress, list.ToArray(), 0, list.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+                        if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, DontSetOutsidePercentCompleted))
                             return false;
 
                         // The prepare uses the sector of the chunk being flushed, not the sector
@@ -82,26 +82,26 @@ namespace FlashMe.Flash_programming
 
                         startAddress = memoryMapAddresses[memoryMapIndex] - memoryMapAddresses[memoryMapIndex] % (uint)maxBufferLength;
                         previousMemoryMapSectorNumber = memoryMapSectorNumber;
-                        list.Clear();
+                        byteBuffer.Clear();
                     }
 
-                    while (startAddress + list.Count < memoryMapAddresses[memoryMapIndex])
-                        list.Add(flashDevice.InitialErasedContent);
-                    list.Add(memoryMap.Get(memoryMapAddresses[memoryMapIndex]));
+                    while (startAddress + byteBuffer.Count < memoryMapAddresses[memoryMapIndex])
+                        byteBuffer.Add(flashDevice.InitialErasedContent);
+                    byteBuffer.Add(memoryMap.Get(memoryMapAddresses[memoryMapIndex]));
                 }
             }
 
             // The remaining chunk is flushed after the last address, because no later address
             // triggers it.
-            if (list.Count > 0)
+            if (byteBuffer.Count > 0)
             {
-                if (list.Count < maxBufferLength)
+                if (byteBuffer.Count < maxBufferLength)
                 {
-                    for (int i = list.Count; i < maxBufferLength; ++i)
-                        list.Add(flashDevice.InitialErasedContent);
+                    for (int i = byteBuffer.Count; i < maxBufferLength; ++i)
+                        byteBuffer.Add(flashDevice.InitialErasedContent);
                 }
 
-                if (!isp.WriteToRAM(bufferAddress, list.ToArray(), 0, list.Count, new SetPercentCompletedMethod(DontSetOutsidePercentCompleted)))
+                if (!isp.WriteToRAM(bufferAddress, byteBuffer.ToArray(), 0, byteBuffer.Count, DontSetOutsidePercentCompleted))
                     return false;
 
                 isp.PrepareSectorsForWriteOperation(previousMemoryMapSectorNumber, previousMemoryMapSectorNumber, flashBank);

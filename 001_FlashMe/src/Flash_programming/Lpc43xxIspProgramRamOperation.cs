@@ -18,7 +18,7 @@ namespace FlashMe.Flash_programming
         public Lpc43xxIspProgramRamOperation(Lpc43xxIsp isp, MemoryMap memoryMap)
         {
             lpc2xxxProgramRamOperation = new Lpc2xxxIspProgramRamOperation(isp.Lpc2xxxIsp, memoryMap);
-            lpc2xxxProgramRamOperation.PercentCompletedChange += (operationSender, operationE) => OnPercentCompletedChange(operationE);
+            lpc2xxxProgramRamOperation.PercentCompletedChange += (sender, e) => OnPercentCompletedChange(e);
         }
     }
 }

@@ -129,7 +129,7 @@ namespace FlashMe.Flash_programming
             this.prinomexCheckSumProtocol = prinomexCheckSumProtocol;
             this.memoryMap = memoryMap;
             this.flashDevice = flashDevice;
-            this.Initialize();
+            Initialize();
         }
         #endregion
     }

@@ -38,7 +38,7 @@ namespace FlashMe.Flash_programming
             uint currentSectorNumber = 0;
             uint previousSectorNumber = 0;
             
-            uint[] addresses = this.memoryMap.Addresses;
+            uint[] addresses = memoryMap.Addresses;
             bool firstSector = true;
 
             SetPercentCompleted(0);

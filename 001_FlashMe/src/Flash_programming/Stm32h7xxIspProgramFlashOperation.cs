@@ -23,7 +23,7 @@ namespace FlashMe.Flash_programming
         {
             base.Execute();
 
-            uint[] addresses = this.memoryMap.Addresses;
+            uint[] addresses = memoryMap.Addresses;
 
             SetPercentCompleted(0);
 
