@@ -16,7 +16,7 @@ namespace FlashMe.Flash_programming
             set { id = value; }
         }
 
-        public bool ShoulCheckId
+        public bool ShouldCheckId
         {
             get { return shouldCheckId; }
             set { shouldCheckId = value; }

@@ -63,11 +63,11 @@ namespace FlashMe.Flash_programming
 	        set { rowSize = value;}
         }
 
-        public MemoryMapSettings(bool isOptional, String hexName, MemoryMap memoryMap, UInt32 startAddress, UInt32 endAddress, Int32 blockSize, Int32 rowSize)
+        public MemoryMapSettings(bool isOptional, String hexFileName, MemoryMap memoryMap, UInt32 startAddress, UInt32 endAddress, Int32 blockSize, Int32 rowSize)
          {
             this.isOptional = isOptional;
 
-            this.hexFileName = hexName;
+            this.hexFileName = hexFileName;
             this.memoryMap = memoryMap;
 
             this.startAddress = startAddress;

@@ -1033,9 +1033,9 @@ namespace FlashMe.Flash_programming
 						}
 					}
 
-					// When ShoulCheckId is set, the CheckId reply must equal the configured id
+					// When ShouldCheckId is set, the CheckId reply must equal the configured id
 					// exactly. Otherwise the step throws before anything is written.
-					if (correctTarget.IdentitySettings.ShoulCheckId)
+					if (correctTarget.IdentitySettings.ShouldCheckId)
 					{
 						logger.Info("Checking for target id.");
 						string targetHardwareId = hwid;
@@ -1659,7 +1659,7 @@ namespace FlashMe.Flash_programming
 						}
 					}
 
-					if (correctTarget.IdentitySettings.ShoulCheckId)
+					if (correctTarget.IdentitySettings.ShouldCheckId)
 					{
 						logger.Info("Checking for target id.");
 						string targetHardwareId = hwid;
@@ -2024,7 +2024,7 @@ namespace FlashMe.Flash_programming
 						}
 					}
 
-					if (correctTarget.IdentitySettings.ShoulCheckId)
+					if (correctTarget.IdentitySettings.ShouldCheckId)
 					{
 						logger.Info("Checking for target id.");
 						string targetHardwareId = hwid;
@@ -2254,13 +2254,13 @@ namespace FlashMe.Flash_programming
 
 					if (protocolVersion == 1 && operationsSettings.ResetEsp32OperationSettings.ShouldExecute)
 					{
-						Esp32ResetOperation executeOperation =
+						Esp32ResetOperation resetOperation =
 							new Esp32ResetOperation(mbls[destinationDistance - 1]);
-						OnOperationBeginning(new OperationBeginningEventArgs(executeOperation));
+						OnOperationBeginning(new OperationBeginningEventArgs(resetOperation));
 
 						logger.Info("Trying to reset Esp32.");
 
-						if (!executeOperation.Execute())
+						if (!resetOperation.Execute())
 						{
 							caller.Invoke();
 							return false;
@@ -3115,7 +3115,7 @@ namespace FlashMe.Flash_programming
 						}
 					}
 
-					if (correctTarget.IdentitySettings.ShoulCheckId)
+					if (correctTarget.IdentitySettings.ShouldCheckId)
 					{
 						logger.Info("Checking for target id.");
 						string targetHardwareId = hwid;
@@ -3637,7 +3637,7 @@ namespace FlashMe.Flash_programming
 						}
 					}
 
-					if (correctTarget.IdentitySettings.ShoulCheckId)
+					if (correctTarget.IdentitySettings.ShouldCheckId)
 					{
 						logger.Info("Checking for target id.");
 						string targetHardwareId = hwid;
