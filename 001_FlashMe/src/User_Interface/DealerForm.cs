@@ -57,16 +57,16 @@ namespace FlashMe.User_Interface
         {
             set
             {
-                WaitNotificationWindow WindowWait = new WaitNotificationWindow(this);
+                WaitNotificationWindow waitNotificationWindow = new WaitNotificationWindow(this);
                 Focus();
 
                 try
                 {
-                    WindowWait.Show();
-                    WindowWait.Refresh();
+                    waitNotificationWindow.Show();
+                    waitNotificationWindow.Refresh();
                     // GetProject must come first, because LoadProject does nothing while project
                     // is null.
-                    this.GetProject(value);
+                    GetProject(value);
                     LoadProject();
                 }
                 catch (Exception ex)
@@ -76,7 +76,7 @@ namespace FlashMe.User_Interface
                 }
                 finally
                 {
-                    WindowWait.Close();
+                    waitNotificationWindow.Close();
                     Activate();
                     Focus();
                 }
@@ -144,14 +144,14 @@ namespace FlashMe.User_Interface
         {
             get
             {
-                bool shouldStop = false;
+                bool result = false;
                 
                 lock (syncLocker)
                 {
-                    shouldStop = this.shouldStop;
+                    result = shouldStop;
                 }
 
-                return shouldStop; 
+                return result; 
             }
             set 
             {
@@ -293,7 +293,7 @@ namespace FlashMe.User_Interface
             // In case of starting, initialize the worker thread
             if (workerThread.IsAlive == false)
             {
-                workerThread = new Thread(this.ExecuteProject);
+                workerThread = new Thread(ExecuteProject);
             }
 
             // If the current state is wait or sleep or join, then wake it up
@@ -431,7 +431,7 @@ namespace FlashMe.User_Interface
                 // same step runs again on the next run.
                 EventHandler<OperationBeginningEventArgs> operationBeginning = delegate(object sender, OperationBeginningEventArgs e)
                 {
-                    this.operation = e.Operation;
+                    operation = e.Operation;
                     operation.PercentCompletedChange += delegate(object operationSender, PercentCompletedEventArgs operationE)
                     {
                         Invoke(new MethodInvoker(delegate
@@ -451,8 +451,7 @@ namespace FlashMe.User_Interface
                 // Invoke the operation.
                 try
                 {
-                    var operationRes = step.Operation.Execute();
-                    if (operationRes == false)
+                    if (step.Operation.Execute() == false)
                     {
                         // A stop through CancelProject makes Execute return false. That is
                         // reported as a cancel, not a failure.
@@ -653,7 +652,7 @@ namespace FlashMe.User_Interface
 
             syncLocker = new object();
             wh = new AutoResetEvent(false);
-            workerThread = new Thread(this.ExecuteProject);
+            workerThread = new Thread(ExecuteProject);
         }
 
         public DealerForm()

@@ -14,8 +14,8 @@ namespace FlashMe.User_Interface
    {
       #region Variable declarations
 
-      private uint startAddress = new Byte();
-      private uint endAddress = new Byte();
+      private uint startAddress = 0;
+      private uint endAddress = 0;
       private Int32 numberOfBytes = new Int32();
       private MemoryBlockStates memoryBlockState = new MemoryBlockStates();
       private Color usedColor = new Color();

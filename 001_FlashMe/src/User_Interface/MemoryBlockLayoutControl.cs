@@ -211,18 +211,18 @@ namespace FlashMe.User_Interface
             }
 
             //Sum up memory blocks grouped by placement on screen
-            Int32 bytesInBlock = 0;
+            Int32 bytesInRow = 0;
             Int32 blockRow = 0;
             for (Int32 index = 0; index < memoryBlockControls.Length; index++)
             {
-                bytesInBlock += memoryBlockControls[index].NumberOfBytes;
+                bytesInRow += memoryBlockControls[index].NumberOfBytes;
 
                 // A row total is written after each full row and after the last cell, so a short
                 // last row still gets its label.
                 if ((index + 1) % rowBlockCount == 0 || index == memoryBlockControls.Length - 1)
                 {
-                    memorySizeLabels[blockRow].Text = bytesInBlock.ToString();
-                    bytesInBlock = 0;
+                    memorySizeLabels[blockRow].Text = bytesInRow.ToString();
+                    bytesInRow = 0;
                     blockRow++;
                 }
             }
