@@ -20,7 +20,7 @@ namespace FlashMe.Flash_programming
         private bool EraseSectors()
         {
             uint currentSectorNumber = 0;
-            uint lastSectorNumber = 0; ;
+            uint lastSectorNumber = 0;
             uint[] addresses = memoryMap.Addresses;
             bool isFirstOccurrence;
 
