@@ -166,7 +166,7 @@ namespace FlashMe.Flash_programming
 				isp.PrepareSectorsForWriteOperation(blankStartSectorNumber, blankStartSectorNumber);
 				bool success = isp.CopyRAMToFlash(startAddress, bufferAddress, maxBufferLength);
 
-				SetPercentCompleted((int)((i * 100) / addresses.Length));
+				SetPercentCompleted(100);
 				if (!success)
 				{
 					return false;
